@@ -1,0 +1,7 @@
+namespace CyroNor.PRIVERIO.Requests
+{
+    public class BaseHelper
+    {
+        public BaseHelper() {}
+    }
+}

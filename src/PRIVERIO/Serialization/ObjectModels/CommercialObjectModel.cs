@@ -1,0 +1,16 @@
+using ERP.Domain.Interfaces;
+using System.ComponentModel;
+
+namespace CyroNor.PRIVERIO.Serialization.ObjectModels
+{
+    /// <summary>
+    /// Code and description of a commercial contact.
+    /// </summary>
+    public class CommercialObjectModel : IObjectModel
+    {
+        [DefaultValue((int)0)]
+        public string _id { get; set; }
+        public string code { get; set; }
+        public string description { get; set; }
+    }
+}

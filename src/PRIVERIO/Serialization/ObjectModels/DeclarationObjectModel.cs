@@ -1,0 +1,19 @@
+using ERP.Domain.Interfaces;
+using System.ComponentModel;
+using ERP.Domain.Utilities.MathExtensions;
+using ERP.Database;
+
+namespace CyroNor.PRIVERIO.Serialization.ObjectModels
+{
+    /// <summary>
+    /// A declaration. Its type is a combo box item.
+    /// </summary>
+    public class DeclarationObjectModel : IObjectModel
+    {
+        [DefaultValue((int)0)]
+        public string _id { get; set; }
+        public string code { get; set; }
+        public string description { get; set; }
+        public ComboBoxItemObjectModel type { get; set; }
+    }
+}
