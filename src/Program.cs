@@ -1,4 +1,3 @@
-using CyroNor.XPORT;
 using ERP.Database;
 using ERP.Domain;
 using ERP.Domain.Estimates;

@@ -9,11 +9,8 @@ using RestSharp;
 using System.Data.Entity;
 using ERP.Database;
 using ERP.Domain.Utilities.MathExtensions;
-using ERP.Domain.Types;
-using ERP.Domain.Extensions;
 
 using ERP.Domain.Components;
-using ERP.Domain.Http.ExternalApi;
 using ERP.Domain.Helpers;
 using ERP.Domain.DatabaseContextManager;
 
