@@ -93,7 +93,7 @@ namespace CyroNor.PMOne
 
                     if (!string.IsNullOrEmpty(machineCode))
                     {
-                        if (dbContext.Deposits.Where(x => x.Code == machineCode).Select(x => x.Id).FirstOrDefault().IsNullOrZero())
+                        if (dbContext.Machines.Where(x => x.Code == machineCode).Select(x => x.Id).FirstOrDefault().IsNullOrZero())
                         {
                             callbackAction("ERROR PARSING! MISSING MACHINE " + machineCode);
                             return false;
@@ -307,7 +307,7 @@ namespace CyroNor.PMOne
             // The UDC count equals the number of pallets, one per roll.
             productTransactionRow.UdcNumber = productTransactionRow.ProductTransactionRowPallets.Count;
             dbContext.ProductTransactionRows.Add(productTransactionRow);
-            if (dbContext.SaveChanges() == 1)
+            if (dbContext.SaveChanges() > 0)
             {
                 return productTransactionRow;
             }
