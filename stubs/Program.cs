@@ -14,6 +14,13 @@ namespace Stubs
                     Console.WriteLine("PMOne stand-in on " + string.Join(", ", app.Urls));
                     await app.WaitForShutdownAsync();
                     break;
+                case "mongo":
+                    using (var mongo = new MongoStandIn(args.Length > 1 ? int.Parse(args[1]) : 27017))
+                    {
+                        Console.WriteLine("MongoDB stand-in on 127.0.0.1:" + mongo.Port);
+                        await Task.Delay(Timeout.Infinite);
+                    }
+                    break;
                 default:
                     Console.Error.WriteLine("usage: pmone ROLLS.json [PORT] | mongo [PORT]");
                     Environment.Exit(2);
