@@ -1,4 +1,3 @@
-using ERP.Domain.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Net;
