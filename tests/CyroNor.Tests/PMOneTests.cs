@@ -115,6 +115,15 @@ namespace CyroNor.Tests
             Assert.Empty(await PMOne.Requests.Api.APIS_GetRolls());
         }
 
+        [Fact]
+        public async Task ReadRoll_BarcodeTheServiceDoesNotHold_Throws()
+        {
+            await _start(_roll("R1", 501, 10, 100));
+
+            var error = await Assert.ThrowsAsync<Exception>(() => PMOne.Requests.Api.ReadRoll("R9"));
+            Assert.StartsWith("Api Error NotFound", error.Message);
+        }
+
         [Theory]
         [InlineData("D99", "M01", "ERROR PARSING! MISSING DEPOSIT D99")]
         [InlineData("D01", "M01X", "ERROR PARSING! MISSING MACHINE M01X")]
