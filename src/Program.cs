@@ -1,7 +1,6 @@
 using ERP.Database;
 using ERP.Domain;
 using ERP.Domain.Estimates;
-using ERP.Domain.Estimates.Classes;
 using System.Data.Entity;
 using System.Linq;
 

@@ -77,7 +77,10 @@ namespace Stubs
                             int nameEnd = Array.IndexOf(message, (byte)0, 4);
                             string database = Encoding.UTF8.GetString(message, 4, nameEnd - 4).Split('.')[0];
                             BsonDocument reply = _run(_readDocument(message, nameEnd + 9), database, connectionId);
-                            await _writeAsync(stream, OpReply, requestId, new byte[20], reply.ToBson());
+                            // No flags, no cursor, starting from 0, one document.
+                            var fields = new byte[20];
+                            BitConverter.GetBytes(1).CopyTo(fields, 16);
+                            await _writeAsync(stream, OpReply, requestId, fields, reply.ToBson());
                         }
                         else if (opCode == OpMsg)
                         {
@@ -86,6 +89,7 @@ namespace Stubs
                             BsonDocument reply = _run(command, command.GetValue("$db", "admin").AsString, connectionId);
                             if ((flags & MoreToCome) == 0)
                             {
+                                // No flags, then the body section (kind 0).
                                 await _writeAsync(stream, OpMsg, requestId, new byte[5], reply.ToBson());
                             }
                         }
@@ -233,15 +237,10 @@ namespace Stubs
         }
 
         /// <summary>
-        /// Writes the header answering requestId, then the fixed fields (zeroes: no flags, no
-        /// cursor; OP_REPLY's document count is set here) and the reply.
+        /// Writes the header answering requestId, then the fixed fields of the opcode and the reply.
         /// </summary>
         private async Task _writeAsync(NetworkStream stream, int opCode, int responseTo, byte[] fields, byte[] reply)
         {
-            if (opCode == OpReply)
-            {
-                BitConverter.GetBytes(1).CopyTo(fields, 16);
-            }
             var output = new MemoryStream();
             output.Write(BitConverter.GetBytes(16 + fields.Length + reply.Length));
             output.Write(BitConverter.GetBytes(Interlocked.Increment(ref _requestId)));

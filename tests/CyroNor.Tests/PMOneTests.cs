@@ -53,22 +53,6 @@ namespace CyroNor.Tests
             ERP.Database.DatabaseContextManager.InitConnectionsStrings();
         }
 
-        private static string _captureConsole(Action action)
-        {
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(output));
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString();
-        }
-
         [Fact]
         public async Task TestPMOne_BooksOneDocumentWithARowPerProductionOrderRowAndConfirmsTheRolls()
         {
@@ -105,7 +89,7 @@ namespace CyroNor.Tests
             await _start(_roll("R1", 501, 10, 100));
 
             bool result = false;
-            string log = _captureConsole(() => result = PMOneManager.ImportRolls(1).GetAwaiter().GetResult());
+            string log = TestSettings.CaptureConsole(() => result = PMOneManager.ImportRolls(1).GetAwaiter().GetResult());
 
             Assert.True(result);
             Assert.Contains("PMOne GET /APIS_GetRolls", log);
@@ -132,7 +116,7 @@ namespace CyroNor.Tests
             await _start(_roll("R1", 501, 10, 100, depositCode, machineCode), _roll("R2", 501, 10, 100, depositCode, machineCode));
 
             bool result = true;
-            string log = _captureConsole(() => result = PMOneManager.ImportRolls(0).GetAwaiter().GetResult());
+            string log = TestSettings.CaptureConsole(() => result = PMOneManager.ImportRolls(0).GetAwaiter().GetResult());
 
             Assert.False(result);
             Assert.Contains(message, log);

@@ -8,22 +8,17 @@ namespace CyroNor.Tests
         private static string _runMain()
         {
             MethodInfo main = typeof(ERP.Database.ErpDatabaseContainer).Assembly.GetType("CyroNor.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
+            return TestSettings.CaptureConsole(() =>
             {
-                main.Invoke(null, new object[] { new string[0] });
-            }
-            catch (TargetInvocationException e)
-            {
-                throw e.InnerException;
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString();
+                try
+                {
+                    main.Invoke(null, new object[] { new string[0] });
+                }
+                catch (TargetInvocationException e)
+                {
+                    throw e.InnerException;
+                }
+            });
         }
 
         [Fact]

@@ -38,6 +38,25 @@ namespace CyroNor.Tests
         }
 
         /// <summary>
+        /// What the action writes to the console, from any thread.
+        /// </summary>
+        public static string CaptureConsole(Action action)
+        {
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(output));
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
+        /// <summary>
         /// Makes a new database file from the schema, runs the seed SQL on it, and makes it the
         /// program's ERP database. Returns its connection string.
         /// </summary>

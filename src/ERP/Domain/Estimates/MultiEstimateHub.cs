@@ -1,5 +1,4 @@
 using ERP.Database;
-using ERP.Domain.Estimates.Classes;
 using System.Data.Entity;
 
 namespace ERP.Domain.Estimates
@@ -11,7 +10,6 @@ namespace ERP.Domain.Estimates
     public class MultiEstimateHub
     {
         private readonly MultiBom _multiBom;
-        private readonly List<EstimateLot> _lots = new List<EstimateLot>();
         private List<(MultiBomComponent Component, Bom Bom)> _components;
 
         /// <summary>
@@ -38,21 +36,18 @@ namespace ERP.Domain.Estimates
         }
 
         /// <summary>
-        /// Adds a lot of that many finished pieces. Each component needs the pieces times its
-        /// ratio, rounded up: 5000 pieces with ratio 0.25 need 1250, with ratio 0.3333 need 1667.
+        /// Estimates a lot of that many finished pieces: writes the lot of each component's BOM, the
+        /// pieces times its ratio, rounded up. 5000 pieces with ratio 0.25 need 1250, with ratio
+        /// 0.3333 need 1667.
         /// </summary>
         public Task AddLotAsync(int quantity)
         {
-            var lot = new EstimateLot { Quantity = quantity };
-
             foreach (var (component, bom) in _components)
             {
                 decimal pieces = Math.Ceiling(quantity * component.Ratio);
-                lot.ComponentLots.Add(new EstimateComponentLot { Bom = bom, Ratio = component.Ratio, Pieces = pieces });
                 Console.WriteLine(string.Format("MULTIBOM {0} - BOM {1} - RATIO {2} - PIECES {3}", _multiBom.Code, bom.Code, component.Ratio, pieces));
             }
 
-            _lots.Add(lot);
             return Task.CompletedTask;
         }
     }
