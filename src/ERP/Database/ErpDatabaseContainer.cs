@@ -40,7 +40,6 @@ namespace ERP.Database
         public ErpDatabaseConfiguration()
         {
             SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
-            SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
             SetProviderServices("System.Data.SQLite", (DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices)));
             SetDatabaseInitializer<ErpDatabaseContainer>(null);
         }
