@@ -34,9 +34,14 @@ namespace CyroNor.PMOne
                 rolls = await Requests.Api.APIS_GetRolls();
             }
 
+            // No new rolls: nothing to book or confirm.
+            if (rolls.Count == 0)
+            {
+                return true;
+            }
+
             // Deposit, supplier, transaction type and machine are all taken from the first roll
-            // and applied to the whole batch. An empty list makes First throw here, before any
-            // database work.
+            // and applied to the whole batch.
             string deposit = rolls.First().DepositCode;
             string supplier = rolls.First().SupplierCode;
             string inboundTransactionTypeCode = rolls.First().TransactionTypeCode;
@@ -198,11 +203,12 @@ namespace CyroNor.PMOne
             if (productTransaction == null)
             {
                 // Each First throws if its code is missing or deleted, so an unknown code aborts
-                // the import here rather than saving a document with a zero id.
+                // the import here rather than saving a document with a zero id. An empty machine or
+                // supplier code leaves the document without one.
                 var transactionTypeId = dbContext.TransactionTypes.Where(x => x.Code == transactionTypeCode && !x.IsDeleted).Select(x => x.Id).First();
                 var depositId = dbContext.Deposits.Where(x => x.Code == depositCode && !x.IsDeleted).Select(x => x.Id).First();
-                var machineId = dbContext.Machines.Where(x => x.Code == machineCode && !x.IsDeleted).Select(x => x.Id).First();
-                var supplierId = dbContext.Suppliers.Where(x => x.Code == supplierCode && !x.IsDeleted).Select(x => x.Id).First();
+                int? machineId = String.IsNullOrEmpty(machineCode) ? (int?)null : dbContext.Machines.Where(x => x.Code == machineCode && !x.IsDeleted).Select(x => x.Id).First();
+                int? supplierId = String.IsNullOrEmpty(supplierCode) ? (int?)null : dbContext.Suppliers.Where(x => x.Code == supplierCode && !x.IsDeleted).Select(x => x.Id).First();
                 // New documents are created in the state whose id is configured under this
                 // settings key.
                 var productTransactionPrintedStateId = AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.ProductTransactionStates:Printed");
@@ -510,7 +516,7 @@ namespace CyroNor.PMOne
             }
 
             dbContext.ProductTransactionRows.Add(productTransactionRow);
-            if (dbContext.SaveChanges() == 1)
+            if (dbContext.SaveChanges() > 0)
             {
                 return productTransactionRow;
             }

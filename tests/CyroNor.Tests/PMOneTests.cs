@@ -30,11 +30,11 @@ namespace CyroNor.Tests
             }
         }
 
-        private static string _roll(string barcode, int productionOrderRowId, int productId, double quantity, string depositCode = "D01", string machineCode = "M01")
+        private static string _roll(string barcode, int productionOrderRowId, int productId, double quantity, string depositCode = "D01", string machineCode = "M01", string supplierCode = "S01")
         {
             return $@"{{ ""Barcode"": ""{barcode}"", ""Sscc"": ""SSCC{barcode}"", ""ExternalReference"": ""EXT{barcode}"",
                 ""DocumentNumber"": ""1234"", ""DocumentDate"": ""2026-12-01T00:00:00"", ""DepositCode"": ""{depositCode}"",
-                ""SupplierCode"": ""S01"", ""MachineCode"": ""{machineCode}"", ""TransactionTypeCode"": ""IN"",
+                ""SupplierCode"": ""{supplierCode}"", ""MachineCode"": ""{machineCode}"", ""TransactionTypeCode"": ""IN"",
                 ""ProductionOrderRowId"": {productionOrderRowId}, ""ProductId"": {productId}, ""Quantity"": {quantity},
                 ""ProductionDateTime"": ""2026-12-01T06:30:00"" }}";
         }
@@ -126,6 +126,38 @@ namespace CyroNor.Tests
                 Assert.Empty(dbContext.Pallets);
             }
             Assert.Equal(2, (await PMOne.Requests.Api.GetRolls()).Count);
+        }
+
+        [Fact]
+        public async Task ImportRolls_NoNewRolls_ReturnsWithNothingBooked()
+        {
+            await _start();
+
+            Assert.True(await PMOneManager.ImportRolls(0));
+            using (var dbContext = new ErpDatabaseContainer(ConnectionStringsManager.SelectedConnectionString))
+            {
+                Assert.Empty(dbContext.ProductTransactions);
+            }
+        }
+
+        [Theory]
+        [InlineData("", "M01", null, 4)]
+        [InlineData("S01", "", 3, null)]
+        public async Task ImportRolls_EmptySupplierOrMachineCode_BooksANewDocumentWithoutIt(string supplierCode, string machineCode, int? supplierId, int? machineId)
+        {
+            await _start(_roll("R1", 501, 10, 100, "D01", machineCode, supplierCode));
+
+            bool result = false;
+            TestSettings.CaptureConsole(() => result = PMOneManager.ImportRolls(0).GetAwaiter().GetResult());
+
+            Assert.True(result);
+            using (var dbContext = new ErpDatabaseContainer(ConnectionStringsManager.SelectedConnectionString))
+            {
+                ProductTransaction productTransaction = dbContext.ProductTransactions.Single();
+                Assert.Equal((supplierId, machineId), (productTransaction.SupplierId, productTransaction.MachineId));
+                Assert.Single(dbContext.Pallets);
+            }
+            Assert.Empty(await PMOne.Requests.Api.GetRolls());
         }
     }
 }
