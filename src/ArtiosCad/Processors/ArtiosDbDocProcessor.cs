@@ -54,6 +54,8 @@ namespace CyroNor.ArtiosCad.Processors
 						// The log is saved through this outer context, apart from the context
 						// _process uses, so a rejected import still gets its log row.
 						await dbContext.SaveChangesAsync();
+						// An imported file leaves the folder, so the next run does not import it again.
+						fileInfo.Delete();
 					}
 					catch (Exception ex)
 					{

@@ -225,7 +225,7 @@ namespace CyroNor.CydaVan.Input
                         // before the first "_", then the piece after its first dot. "A.7_X" gives
                         // "7". If that piece is not a number, 0 is searched for and the lookup
                         // usually fails below.
-                        if (linea.NReferencia.Contains("_") && linea.NReferencia.Contains("."))
+                        if (linea.NReferencia.Contains("_") && linea.NReferencia.Split('_')[0].Contains("."))
                         {
                             rowNumberString = linea.NReferencia.Split('_')[0].Split('.')[1];
                         }
@@ -307,15 +307,14 @@ namespace CyroNor.CydaVan.Input
                         }
                         newInbound.ProductTransactionRows.Add(newProductTransactionRow);
                     }
-                    // Throws if PieAlbaran or its Palets list is missing from the XML, and the
-                    // outer catch turns that into a general error for the document.
-                    if (albaranCompra.PieAlbaran.Palets.Any())
+                    // A receipt without PieAlbaran or its Palets list has no pallet movements.
+                    if (albaranCompra.PieAlbaran?.Palets?.Any() == true)
                     {
                         List<Palets> paletlines = new List<Palets>(albaranCompra.PieAlbaran.Palets);
 
                         // Each pallet line gives a pair of movements: minus the units for the
-                        // supplier and plus the same units for the deposit. A pallet skipped after
-                        // the first is added leaves that movement without its counterpart.
+                        // supplier and plus the same units for the deposit. A pallet is added only
+                        // with both, so a skipped one leaves no movement.
                         foreach (Palets pallet in paletlines)
                         {
                             PalletMovement palletMovement = new PalletMovement();
@@ -353,8 +352,6 @@ namespace CyroNor.CydaVan.Input
                             }
                             palletMovement.SubjectId = subjectId;
 
-                            newInbound.PalletMovements.Add(palletMovement);
-
                             PalletMovement wharehouseMovement = new PalletMovement();
                             wharehouseMovement.ProductTransactionId = newInbound.Id;
                             wharehouseMovement.ProductId = palletType.PalletTypeDetails.Where(x => !x.IsDeleted).OrderBy(x => x.Sequence).Select(x => x.ProductId).FirstOrDefault();
@@ -371,6 +368,7 @@ namespace CyroNor.CydaVan.Input
                                 continue;
                             }
                             wharehouseMovement.SubjectId = depositSubjectId;
+                            newInbound.PalletMovements.Add(palletMovement);
                             newInbound.PalletMovements.Add(wharehouseMovement);
                         }
                     }

@@ -21,8 +21,7 @@ namespace CyroNor.CydaVan.Output
             // message and throws, and the throw stops the build at that point.
             var xmlFile = _createXML(purchaseOrderId, out var errors);
 
-            // Both checks are needed. A failure that threw without adding a message, such as a
-            // missing order in First, still returns an empty path with an empty error list.
+            // Both checks are needed: a failed build returns an empty path with its message.
             if (!string.IsNullOrWhiteSpace(xmlFile) && !errors.Any())
             {
                 var mailSender = new MailSender(CydavanManager.Sender, CydavanManager.SMTP, CydavanManager.Port, CydavanManager.User, CydavanManager.Password, CydavanManager.IsSSLEnabled,
@@ -127,7 +126,7 @@ namespace CyroNor.CydaVan.Output
                             }
 
                             lineaPedido.DireccionEnvio = "1 ";
-                            lineaPedido.FechaEntrega = purchaseOrderRow.DeliveryDate.ToString("yyyy/MM/dd");
+                            lineaPedido.FechaEntrega = purchaseOrderRow.DeliveryDate.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
                             lineaPedido.HoraEntrega = "12";
                             lineaPedido.DiasMargen = "0";
                             lineaPedido.TipoPeticion = "A";
@@ -158,7 +157,7 @@ namespace CyroNor.CydaVan.Output
 
                             var observation = string.Empty;
                             var notes = dbContext.Notes.Include(x => x.NoteUsage).Where(x =>
-                             (x.NoteUsage.EntityName == "PurchaseOrder" || x.NoteUsage.EntityName == "PurchaseOrderRow") && !x.IsDeleted && x.TableRecordId == purchaseOrderRow.Id && x.NoteUsage.IsPrintable).Select(x => x.Text).ToList();
+                             ((x.NoteUsage.EntityName == "PurchaseOrder" && x.TableRecordId == purchaseOrder.Id) || (x.NoteUsage.EntityName == "PurchaseOrderRow" && x.TableRecordId == purchaseOrderRow.Id)) && !x.IsDeleted && x.NoteUsage.IsPrintable).Select(x => x.Text).ToList();
 
                             // Machine custom notes are all machine notes whose usage name contains
                             // CYDAVANCustomNote. The machine code is whatever remains after
@@ -208,10 +207,9 @@ namespace CyroNor.CydaVan.Output
                                     typeof(LineaPedido).GetProperty("Hendido" + index.ToString("00")).SetValue(lineaPedido, item.Value.ToString("#####"));
                                     index++;
                                 }
-                                // TipoHendido takes the first active score type in collection
-                                // order, not the lowest Sequence. So it can come from a different
-                                // entry than the one written to Hendido01.
-                                lineaPedido.TipoHendido = productSheetDetail.ProductSheetDetailScoreTypes.Where(x => !x.IsDeleted).FirstOrDefault().ScoreType.ExternalCode;
+                                // TipoHendido takes the active score type with the lowest
+                                // Sequence, the one written to Hendido01.
+                                lineaPedido.TipoHendido = productSheetDetail.ProductSheetDetailScoreTypes.Where(x => !x.IsDeleted).OrderBy(x => x.Sequence).FirstOrDefault().ScoreType.ExternalCode;
                             }
                             else if (orderedVertical != null && orderedVertical.Any())
                             {
@@ -223,7 +221,7 @@ namespace CyroNor.CydaVan.Output
                                     typeof(LineaPedido).GetProperty("Hendido" + index.ToString("00")).SetValue(lineaPedido, item.Value.ToString("#####"));
                                     index++;
                                 }
-                                lineaPedido.TipoHendido = orderedVertical.FirstOrDefault().ScoreType.ExternalCode;
+                                lineaPedido.TipoHendido = orderedVertical.OrderBy(x => x.Sequence).FirstOrDefault().ScoreType.ExternalCode;
                             }
 
                             if (purchaseOrder.Supplier.Certification != null)
@@ -258,11 +256,14 @@ namespace CyroNor.CydaVan.Output
                     }
                     return path;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     // Every failure ends up here, including the deliberate throws after
-                    // errors.Add. The only signal callers get is an empty path, plus whatever
-                    // messages were added before the throw.
+                    // errors.Add. Callers get an empty path and the message of the failure.
+                    if (!errors.Any())
+                    {
+                        errors.Add(ex.Message);
+                    }
                     return string.Empty;
                 }
             }

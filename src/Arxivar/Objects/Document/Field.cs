@@ -98,7 +98,7 @@ namespace CyroNor.Arxivar.Objects.Document
 
             order = _order;
 
-            className = "NumberFieldDTO";
+            className = "AdditionalFieldStringDTO";
 
             focus = true;
         }
