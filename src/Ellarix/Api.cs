@@ -83,9 +83,7 @@ namespace CyroNor.Ellarix
                         {
                             throw new EllarixExceptions("Save Error", "Cannot save " + productTransaction.ExternalDocumentNumber + " invoice number on " + productTransaction.DocumentNumber);
                         }
-                        // This returns InvoiceNumber, which the branch above found empty, and not
-                        // the external number just stored.
-                        return productTransaction.InvoiceNumber;
+                        return productTransaction.ExternalDocumentNumber;
                     }
                 }
                 return null;
@@ -220,6 +218,12 @@ namespace CyroNor.Ellarix
                         else
                         {
                             rowsExceptions.AddRange(new EllarixExceptions("Error on creating/updating", e.Message).Exceptions);
+                        }
+
+                        // The failed item's unsaved changes are dropped, so that the error row can be saved.
+                        foreach (var entry in dbContext.ChangeTracker.Entries().Where(x => x.State != EntityState.Unchanged).ToList())
+                        {
+                            entry.State = EntityState.Detached;
                         }
 
                         //create cyronorion event on error

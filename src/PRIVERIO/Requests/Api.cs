@@ -165,16 +165,15 @@ namespace CyroNor.PRIVERIO.Requests
         }
 
         /// <summary>
-        /// The cast to bool throws a NullReferenceException when the wrapper returns null after a
-        /// failure.
+        /// A failure, for which the wrapper returns null, gives false.
         /// </summary>
         public static async Task<bool> TryDeleteProductTransaction(string id)
         {
-            return (bool)await _callAndParseApi
+            return (bool?)await _callAndParseApi
             (
                     new CyroNorion() { CyroNorClass = "PRIVERIO#DeleteProductTransaction" },
                     async () => await ProductTransactions.Helper.Delete(id)
-            );
+            ) ?? false;
         }
 
         public static async Task<List<ProductTransactionObjectModel>> TryGetManyProductTransactions(
@@ -274,6 +273,10 @@ namespace CyroNor.PRIVERIO.Requests
                 }
                 catch (Exception exc)
                 {
+                    // Any other failure is stored the same way, with its message.
+                    cyroNorion.ErrorMessage = JsonSerializer.Serialize(new[] { new { title = "Error", message = exc.Message } });
+                    cyroNorion.Read = true;
+                    cyroNorion.Processed = false;
                 }
                 finally
                 {

@@ -174,9 +174,8 @@ namespace CyroNor.Ellarix.Requests.Customers
             customer.Discount1 = 0;
             customer.Discount2 = 0;
 
-            // A new Customer that is not yet tracked reports Detached, not Added, so this branch
-            // only runs for an entity whose state is already Added.
-            if(dbContext.Entry(customer).State == System.Data.Entity.EntityState.Added)
+            // A new Customer is not yet tracked, so it reports Detached.
+            if(dbContext.Entry(customer).State == System.Data.Entity.EntityState.Detached)
             {
                 dbContext.Customers.Add(customer);
             }

@@ -427,8 +427,8 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                 _setBomComponents(storedBom, receivedBom, dbContext, invoiceCustomer);
 
                 // A new bill may already be tracked through the score-type step; it is added
-                // explicitly only when the tracker marks it Added.
-                if (dbContext.Entry(storedBom).State == EntityState.Added)
+                // explicitly only when the tracker does not know it yet.
+                if (dbContext.Entry(storedBom).State == EntityState.Detached)
                 {
                     dbContext.Boms.Add(storedBom);
                 }
@@ -481,9 +481,9 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                                                      select x.Id)
                                                    .FirstOrDefault();
 
-            // Always resets sheet availability to the configured not-managed id, replacing
-            // whatever Decode set from the routing groups.
-            storedBomDetail.SheetAvailabilityId = AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.SheetAvailabilityTypes:NotManaged");
+            // A sheet that Decode flagged customer supplied keeps the flag; any other is reset to
+            // the configured not-managed id.
+            storedBomDetail.SheetAvailabilityId = receivedBomDetail.SheetAvailabilityId == AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.SheetAvailabilityTypes:CustomerSupplied") ? receivedBomDetail.SheetAvailabilityId : AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.SheetAvailabilityTypes:NotManaged");
             storedBomDetail.RequestQualityId = QualitySolmelioIOParser.GetId(receivedBomDetail.RequestQuality, dbContext);
             storedBomDetail.ProductionQualityId = QualitySolmelioIOParser.GetId(receivedBomDetail.ProductionQuality, dbContext);
             storedBomDetail.FefcoBoxId = _getFefcoBoxId(receivedBomDetail.FefcoBox, dbContext);
@@ -663,9 +663,9 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                         storedBom.BomComponents.Add(rawMaterialComponent);
                     }
 
-                    // Uses the received out group, not the default applied above, to find or
+                    // Uses the out group of the routing, with the default applied above, to find or
                     // create the finished product.
-                    bomComponent.ProductId = _getProductId(storedBom, receivedBom, storedProductGroupOutId, dbContext, invoiceCustomer);
+                    bomComponent.ProductId = _getProductId(storedBom, receivedBom, bomComponent.BomRouting.ProductGroupIdOut, dbContext, invoiceCustomer);
 
                     storedBom.BomComponents.Add(bomComponent);
                 }
@@ -710,7 +710,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
             // Set again so an existing product found by group code is tied to this exact group id.
             storedProduct.ProductGroupId = productGroupIN;
 
-            if (dbContext.Entry(storedProduct).State == EntityState.Added)
+            if (dbContext.Entry(storedProduct).State == EntityState.Detached)
             {
                 dbContext.Products.Add(storedProduct);
             }
@@ -751,12 +751,11 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
 
             if (invoiceCustomer != null)
             {
-                // Uses the passed customer's own Id, which is 0 unless that customer was already
-                // stored.
-                storedProduct.InvoiceCustomerId = invoiceCustomer.Id;
+                // The id Store resolved, or created, for the invoice customer.
+                storedProduct.InvoiceCustomerId = storedBom.InvoiceCustomerId;
             }
 
-            if (dbContext.Entry(storedProduct).State == EntityState.Added)
+            if (dbContext.Entry(storedProduct).State == EntityState.Detached)
             {
                 dbContext.Products.Add(storedProduct);
             }

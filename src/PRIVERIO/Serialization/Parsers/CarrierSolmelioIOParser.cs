@@ -53,9 +53,8 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
             if (entities == null || !entities.Any())
                 return null;
 
-            // The projection runs inside the IQueryable, so the nested Encode call must be
-            // translatable by the query provider or the query fails at ToList.
-            return entities.Select(x => new CarrierObjectModel
+            // The rows are read first, so the nested Encode call runs in memory.
+            return entities.ToList().Select(x => new CarrierObjectModel
             {
                 description = x.Description,
                 register = x.Register,
@@ -113,8 +112,8 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
         }
 
         /// <summary>
-        /// Returns the Id of a non-deleted carrier with the same Id, otherwise inserts a copy and
-        /// returns the new Id; returns 0 for null.
+        /// Returns the Id of a non-deleted carrier with the same Id, or description and license
+        /// plate, otherwise inserts a copy and returns the new Id; returns 0 for null.
         /// </summary>
         public static int GetId(
             Carrier receivedCarrier,
@@ -124,11 +123,10 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
             if (receivedCarrier == null)
                 return 0;
 
-            // A decoded carrier has Id 0, so this lookup only matches when the caller set an Id on
-            // the entity.
+            // A decoded carrier has Id 0, so it is matched by its description and license plate.
             var dbCarrier = dbContext
                 .Carriers
-                .Where(x => x.Id == receivedCarrier.Id && !x.IsDeleted)
+                .Where(x => (x.Id == receivedCarrier.Id || (x.Description == receivedCarrier.Description && x.LicensePlate == receivedCarrier.LicensePlate)) && !x.IsDeleted)
                 .Select(x => x.Id)
                 .FirstOrDefault();
 

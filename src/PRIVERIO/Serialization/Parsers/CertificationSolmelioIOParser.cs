@@ -81,13 +81,9 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                 }
 
                 entity.Description = receivedCertification.Description;
-                // Dereferences TypeIdComboBoxItem and its ComboBox without null checks; both must
-                // be set. No match stores TypeId 0.
-                entity.TypeId = dbContext
-                    .ComboBoxItems
-                    .Where(x => x.Name == receivedCertification.TypeIdComboBoxItem.Name && !x.IsDeleted && x.ComboBox.Description == receivedCertification.TypeIdComboBoxItem.ComboBox.Description)
-                    .Select(x => x.Id)
-                    .FirstOrDefault();
+                // The type is matched by item and combo box; an absent or unmatched type leaves no
+                // TypeId.
+                entity.TypeId = ComboBoxItemSolmelioIOParser.TryGetId(receivedCertification.TypeIdComboBoxItem, dbContext);
 
                 dbContext.SaveChanges();
 

@@ -180,6 +180,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                     shouldPrintQualityOnQuotes = entity.ShouldPrintQualityOnQuotes,
                     mustShipSameProduct = entity.MustShipSameProduct,
                     salesAgent = SalesAgentSolmelioIOParser.Encode(entity.SalesAgent),
+                    salesAgent2 = SalesAgentSolmelioIOParser.Encode(entity.SalesAgent2),
                     commercial = CommercialSolmelioIOParser.Encode(entity.Commercial),
                     destinations =
                         entity.CustomerDestinations.Where(x => !x.IsDeleted)
@@ -240,6 +241,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                 shouldPrintQualityOnQuotes = entity.ShouldPrintQualityOnQuotes,
                 mustShipSameProduct = entity.MustShipSameProduct,
                 salesAgent = SalesAgentSolmelioIOParser.Encode(entity.SalesAgent),
+                salesAgent2 = SalesAgentSolmelioIOParser.Encode(entity.SalesAgent2),
                 commercial = CommercialSolmelioIOParser.Encode(entity.Commercial),
                 invoiceCustomer = Encode(entity.InvoiceCustomer),
                 block = ComboBoxItemSolmelioIOParser.Encode(entity.BlockIdComboBoxItem)
@@ -296,6 +298,9 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
             customer.CurrencyId = CurrencySolmelioIOParser.GetId(receivedCustomer.Currency, dbContext);
             customer.VatNumber = receivedCustomer.VatNumber;
             customer.FiscalCode = receivedCustomer.FiscalCode;
+            customer.PhoneNumber = receivedCustomer.PhoneNumber;
+            customer.FaxNumber = receivedCustomer.FaxNumber;
+            customer.Email = receivedCustomer.Email;
             customer.CustomerTypeId = ComboBoxItemSolmelioIOParser.GetId(receivedCustomer.CustomerTypeIdComboBoxItem,
                 dbContext);
             customer.OrderConfirmationRuleId =

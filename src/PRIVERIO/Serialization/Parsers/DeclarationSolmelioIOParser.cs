@@ -66,10 +66,9 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                 }
 
                 entity.Description = receivedDeclaration.Description;
-                // The type is matched by item name and combo box description. If nothing matches,
-                // TypeId becomes 0. A null type item or combo box throws here.
-                entity.TypeId = dbContext.ComboBoxItems.Where(x => x.Name == receivedDeclaration.TypeIdComboBoxItem.Name
-                                                                     && !x.IsDeleted && x.ComboBox.Description == receivedDeclaration.TypeIdComboBoxItem.ComboBox.Description).Select(x => x.Id).FirstOrDefault();
+                // The type is matched by item and combo box; an absent or unmatched type leaves no
+                // TypeId.
+                entity.TypeId = ComboBoxItemSolmelioIOParser.TryGetId(receivedDeclaration.TypeIdComboBoxItem, dbContext);
 
                 dbContext.SaveChanges();
                 return entity;

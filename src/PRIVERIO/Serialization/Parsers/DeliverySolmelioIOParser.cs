@@ -81,9 +81,9 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
             {
                 return 0;
             }
-            // Only sales order rows are matched here; a delivery that carries just a production
-            // order row always yields 0, which sends TryGetId down its creation path.
-            if (receivedDelivery.SalesOrderRow != null)
+            // Only sales order rows with a destination are matched here; any other delivery always
+            // yields 0, which sends TryGetId down its creation path.
+            if (receivedDelivery.SalesOrderRow != null && destination != null)
             {
 
                 // First pass looks for an open delivery of the same sales order row and
@@ -131,8 +131,6 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
             if (receivedDelivery == null)
                 return null;
 
-            // GetId reads destination.Code without a null check when a sales order row is present,
-            // so callers relying on the null default reach it only for deliveries without one.
             var id = GetId(receivedDelivery, receivedQuantity, dbContext, destination); 
                 
 
@@ -218,6 +216,8 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                         // Any non-deleted delivery of the same sales order row serves as a
                         // template here, whatever its destination, quantity or trip and
                         // transaction links; only when none exists is a fresh one built below.
+                        // Either way the new delivery takes the received quantity and the
+                        // transport document date.
                         var checkDelivery = dbContext.Deliveries
                         .AsNoTracking()
                         .FirstOrDefault(x =>
@@ -263,6 +263,8 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                         }
 
                         checkDelivery.Id = 0;
+                        checkDelivery.ShippingDate = transportDocumentDate.Date;
+                        checkDelivery.ShippingQuantity = decimal.ToInt32(receivedQuantity);
 
                         int? destinationId = null;
                         // A destination linked to this customer is preferred; the plain lookup by

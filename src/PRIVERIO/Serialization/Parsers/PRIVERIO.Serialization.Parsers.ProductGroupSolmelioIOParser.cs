@@ -58,8 +58,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
         }
 
         /// <summary>
-        /// Unlike the other TryGetId methods, this one returns 0, not null, when the code is not
-        /// found, because FirstOrDefault on an int gives 0.
+        /// Returns null when no group that is not deleted has the code.
         /// </summary>
         public static int? TryGetId(ProductGroup receivedProductGroup, ERP.Database.ErpDatabaseContainer dbContext)
         {
@@ -67,7 +66,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                 return null;
 
 
-            int? productGroupId = (dbContext.ProductGroups.Where(x => x.Code == receivedProductGroup.Code && !x.IsDeleted).Select(x => x.Id).FirstOrDefault());
+            int? productGroupId = (dbContext.ProductGroups.Where(x => x.Code == receivedProductGroup.Code && !x.IsDeleted).Select(x => (int?)x.Id).FirstOrDefault());
 
             return productGroupId;
 

@@ -95,9 +95,10 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
 
             dbContext.Configuration.LazyLoadingEnabled = true;
 
-            // The query reads the group's code, so a product with a null group fails here.
+            // A product with no group matches stored products with no group code.
+            string productGroupCode = receivedProduct.ProductGroup?.Code;
             System.Linq.Expressions.Expression<System.Func<Product, bool>> where =
-                x => x.Code == receivedProduct.Code && x.ProductGroup.Code == receivedProduct.ProductGroup.Code && !x.IsDeleted;
+                x => x.Code == receivedProduct.Code && x.ProductGroup.Code == productGroupCode && !x.IsDeleted;
 
             var product = dbContext.Products.Where(where).FirstOrDefault();
 

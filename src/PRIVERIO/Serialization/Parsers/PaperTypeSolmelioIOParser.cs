@@ -68,10 +68,10 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
             // When no external code is given, the code is used as the external code.
             paperType.ExternalCode = receivedPaperType.ExternalCode != null ? receivedPaperType.ExternalCode : receivedPaperType.Code;
             paperType.Description = receivedPaperType.Description;
-            // The color is matched on item name and combo box description, and needs
-            // ColorIdComboBoxItem and its ComboBox to be non-null. When no live item matches,
-            // ColorId gets 0.
-            paperType.ColorId = dbContext.ComboBoxItems.Where(x => x.Name == receivedPaperType.ColorIdComboBoxItem.Name && !x.IsDeleted && x.ComboBox.Description == receivedPaperType.ColorIdComboBoxItem.ComboBox.Description).Select(x => x.Id).FirstOrDefault();
+            // The color is looked up only when its combo box item is given, matched on item name
+            // and combo box description. When no live item matches, ColorId gets 0.
+            if (receivedPaperType.ColorIdComboBoxItem != null)
+                paperType.ColorId = dbContext.ComboBoxItems.Where(x => x.Name == receivedPaperType.ColorIdComboBoxItem.Name && !x.IsDeleted && x.ComboBox.Description == receivedPaperType.ColorIdComboBoxItem.ComboBox.Description).Select(x => x.Id).FirstOrDefault();
             paperType.Grammage = receivedPaperType.Grammage;
             paperType.ActualGrammage = receivedPaperType.ActualGrammage;
             paperType.Sct = receivedPaperType.Sct;

@@ -296,8 +296,9 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                         ProductionOrderRowId = ProductionOrderRowSolmelioIOParser.TryGetId(receivedProductTransactionRow.ProductionOrderRow, dbContext)
                     };
 
-                // Substitute a component Product with its Semigood (e.g. TrayAssembly)
-                if (TrayAssemblyHelper.IsTrayAssembly)
+                // Substitute a component Product with its Semigood (e.g. TrayAssembly), on a new row
+                // only: a stored row already holds the substituted product.
+                if (TrayAssemblyHelper.IsTrayAssembly && storedProductTransactionRow.Id == 0)
                 {
                     BomComponent bomComponent = dbContext.BomComponents.FirstOrDefault(x => x.IsDeleted == false && x.Bom.ProductId == storedProductTransactionRow.ProductId && x.BomRoutingId == null);
 

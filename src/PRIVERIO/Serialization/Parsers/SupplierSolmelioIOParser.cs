@@ -133,6 +133,8 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
             supplier.CarriageTypeId = CarriageTypeSolmelioIOParser.GetId(receivedSupplier.CarriageType, dbContext);
             supplier.TransportTypeId = TransportTypeSolmelioIOParser.GetId(receivedSupplier.TransportType, dbContext);
             supplier.CurrencyId = CurrencySolmelioIOParser.GetId(receivedSupplier.Currency, dbContext);
+            if (receivedSupplier.Vat != null)
+                supplier.VatId = VatSolmelioIOParser.GetId(receivedSupplier.Vat, dbContext);
             supplier.VatNumber = receivedSupplier.VatNumber;
             supplier.FiscalCode = receivedSupplier.FiscalCode;
 

@@ -97,15 +97,19 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
 
             // These lookups may insert products, customers, suppliers or tool families before the
             // cost row itself is looked for.
-            int productId = ProductSolmelioIOParser.GetId(receivedTrayAssemblyCost.Product, dbContext);
-            int customerId = CustomerSolmelioIOParser.GetId(receivedTrayAssemblyCost.Customer, dbContext, true);
+            // Product and customer are nullable, as they are stored, so that a cost with neither
+            // matches rows whose ids are null.
+            int? productId = ProductSolmelioIOParser.TryGetId(receivedTrayAssemblyCost.Product, dbContext);
+            int? customerId = CustomerSolmelioIOParser.TryGetId(receivedTrayAssemblyCost.Customer, dbContext);
             int supplierId = SupplierSolmelioIOParser.GetId(receivedTrayAssemblyCost.Supplier, dbContext);
             // Kept nullable so that a cost with no tool family matches rows whose ToolFamilyId is
             // null.
             int? toolFamilyId = ToolFamilySolmelioIOParser.TryGetId(receivedTrayAssemblyCost.ToolFamily, dbContext);
-            // Dates are compared exactly as received, so a MinValue date never matches a stored
-            // default and a new row is inserted.
-            var trayAssemblyCost = dbContext.TrayAssemblyCosts.Where(x => x.ProductId == productId && x.SupplierId == supplierId && x.CustomerId == customerId && x.ToolFamilyId == toolFamilyId && x.EffectiveDate == receivedTrayAssemblyCost.EffectiveDate && x.ExpirationDate == receivedTrayAssemblyCost.ExpirationDate && !x.IsDeleted).FirstOrDefault(); ;
+            // A missing effective date (MinValue) matches any stored one; a missing expiration date
+            // is compared as the default it is stored with.
+            bool anyEffectiveDate = receivedTrayAssemblyCost.EffectiveDate == DateTime.MinValue;
+            DateTime expirationDate = receivedTrayAssemblyCost.ExpirationDate == DateTime.MinValue ? new DateTime(2099, 12, 31) : receivedTrayAssemblyCost.ExpirationDate;
+            var trayAssemblyCost = dbContext.TrayAssemblyCosts.Where(x => x.ProductId == productId && x.SupplierId == supplierId && x.CustomerId == customerId && x.ToolFamilyId == toolFamilyId && (anyEffectiveDate || x.EffectiveDate == receivedTrayAssemblyCost.EffectiveDate) && x.ExpirationDate == expirationDate && !x.IsDeleted).FirstOrDefault(); ;
 
             if (trayAssemblyCost != null)
             {
@@ -132,7 +136,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                 // day starts the cost on that day.
                 entity.EffectiveDate = receivedTrayAssemblyCost.EffectiveDate == DateTime.MinValue ? DateTime.Today : receivedTrayAssemblyCost.EffectiveDate;
                 // A missing expiration date becomes 31 Dec 2099, which keeps the cost open-ended.
-                entity.ExpirationDate = receivedTrayAssemblyCost.ExpirationDate == DateTime.MinValue ? new DateTime(2099, 12, 31) : receivedTrayAssemblyCost.ExpirationDate;
+                entity.ExpirationDate = expirationDate;
                 entity.CustomerId = CustomerSolmelioIOParser.TryGetId(receivedTrayAssemblyCost.Customer, dbContext);
                 entity.ToolFamilyId = ToolFamilySolmelioIOParser.TryGetId(receivedTrayAssemblyCost.ToolFamily, dbContext);
 
