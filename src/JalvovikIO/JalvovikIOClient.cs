@@ -33,10 +33,10 @@ namespace CyroNor.JalvovikIO
                 options.Interceptors.Add(new HeaderInterceptor());
             }
 
-            // Dates are converted to local time when read and formatted with a literal Z suffix.
+            // Dates are converted to local time when read and written with the local offset.
             var jsonSettings = new JsonSerializerSettings
             {
-                DateFormatString = "yyyy-MM-ddTHH:mm:ss.fffZ",
+                DateFormatString = "yyyy-MM-ddTHH:mm:ss.fffK",
                 DateTimeZoneHandling = DateTimeZoneHandling.Local
             };
             RestClient client = new RestClient(options, configureSerialization: s => s.UseNewtonsoftJson(jsonSettings));

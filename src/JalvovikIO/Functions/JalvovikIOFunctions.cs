@@ -334,10 +334,10 @@ namespace CyroNor.JalvovikIO.Functions
             return await dbContext.Database.SqlQuery<JALVOVIKIO_GetOrderStatusResult>(query, getClosed).ToListAsync();
         }
 
-        public static List<JALVOVIKIO_GetOrderStatusResult> JALVOVIKIO_GetOrderStatus(ErpDatabaseContainer dbContext, int? id = null)
+        public static List<JALVOVIKIO_GetOrderStatusResult> JALVOVIKIO_GetOrderStatus(ErpDatabaseContainer dbContext, bool getClosed, int? id = null)
         {
             var query = $@"SELECT * FROM dbo.JALVOVIKIO_GetOrderStatus(@p0)";
-            return dbContext.Database.SqlQuery<JALVOVIKIO_GetOrderStatusResult>(query, id).ToList();
+            return dbContext.Database.SqlQuery<JALVOVIKIO_GetOrderStatusResult>(query, getClosed).ToList();
         }
 
         /// <summary>

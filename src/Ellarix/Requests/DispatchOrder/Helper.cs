@@ -225,16 +225,21 @@ namespace CyroNor.Ellarix.Requests.DispatchOrder
         private static string _getCustomerReference(Delivery delivery)
         {
             // The first non-null reference wins: delivery, then its sales order row, then the
-            // order; later parts are appended, e.g. "PO12 / 3 - 05/02/2024 / C7".
-            string customerReference = delivery.CustomerReference ?? delivery.SalesOrderRow.CustomerReference ?? delivery.SalesOrderRow.Order.CustomerReference;
+            // order; later parts are appended, e.g. "PO12 / 3 - 05/02/2024 / C7". A row without a
+            // delivery has no reference.
+            if (delivery == null)
+            {
+                return null;
+            }
+            string customerReference = delivery.CustomerReference ?? delivery.SalesOrderRow?.CustomerReference ?? delivery.SalesOrderRow?.Order.CustomerReference;
 
-            int? customerReferenceRow = delivery.CustomerReferenceRow ?? delivery.SalesOrderRow.CustomerReferenceRow;
+            int? customerReferenceRow = delivery.CustomerReferenceRow ?? delivery.SalesOrderRow?.CustomerReferenceRow;
             if (customerReferenceRow != null)
             {
                 customerReference += " / " + customerReferenceRow;
             }
 
-            DateTime? customerReferenceDate = delivery.CustomerReferenceDate ?? delivery.SalesOrderRow.CustomerReferenceDate;
+            DateTime? customerReferenceDate = delivery.CustomerReferenceDate ?? delivery.SalesOrderRow?.CustomerReferenceDate;
             if (customerReferenceDate != null)
             {
                 customerReference += string.Format(" - {0:dd/MM/yyyy}", customerReferenceDate);

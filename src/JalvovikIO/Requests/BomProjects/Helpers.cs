@@ -161,7 +161,7 @@ namespace CyroNor.JalvovikIO.Requests.BomProjects
                     cutterBudget = BomProject.CutterBudget,
                     stereoDefinitionCost = BomProject.StereoDefinitionCost,
                     cutterCost = BomProject.CutterCost,
-                    shippingDate = BomProject.SampleShippingDate,
+                    shippingDate = BomProject.RequestDate,
                     sampleShippingDate = BomProject.SampleShippingDate,
                     coveragePercent = BomProject.CoveragePercent,
                     sampleTransportTypeId = BomProject.SampleTransportTypeId?.ToString(),

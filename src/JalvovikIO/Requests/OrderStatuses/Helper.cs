@@ -189,7 +189,8 @@ namespace CyroNor.JalvovikIO.Requests.OrderStatuses
                     return await JalvovikIOFunctions.JALVOVIKIO_GetOrderStatusAsync(dbContext, getClosed);
                 }
 
-                return await JalvovikIOFunctions.JALVOVIKIO_GetOrderStatusAsync(dbContext, getClosed);
+                // A non-zero id keeps only that order status.
+                return (await JalvovikIOFunctions.JALVOVIKIO_GetOrderStatusAsync(dbContext, getClosed)).Where(x => x.id == id).ToList();
             }
         }
     }

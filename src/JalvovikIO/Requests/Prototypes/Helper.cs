@@ -205,8 +205,8 @@ namespace CyroNor.JalvovikIO.Requests.Prototypes
                     prototypeDTO.fatherUuid = await _getUuidFromId((int)prototype.FatherPrototypeId);
                 }
 
-                // Only the first live validation log is read. No ordering is applied.
-                var validationLog = dbContext.PrototypeValidationLogs.Where(x => x.PrototypeId == prototype.Id && !x.IsDeleted).FirstOrDefault();
+                // Only the latest live validation log is read.
+                var validationLog = dbContext.PrototypeValidationLogs.Where(x => x.PrototypeId == prototype.Id && !x.IsDeleted).OrderByDescending(x => x.Id).FirstOrDefault();
 
                 if (validationLog != null)
                 {
@@ -450,15 +450,16 @@ namespace CyroNor.JalvovikIO.Requests.Prototypes
             prototype.IsPalletWrapped = prototypeRowDTO.isPalletWrapped ?? false;
             prototype.WrappingTypeId = prototypeRowDTO.wrappingTypeId;
 
-            // Each non-draft sync appends a new log entry and never edits an older one. Statuses
-            // other than validated and rejected, such as converted, leave Status at its default
-            // value.
+            // Each non-draft sync appends a new log entry and never edits an older one. A converted
+            // prototype is a validated one whose Bom has been converted. Other statuses leave
+            // Status at its default value.
             if (prototypeDTO.validationStatus != "draft")
             {
                 var validationLog = new PrototypeValidationLog();
                 switch (prototypeDTO.validationStatus)
                 {
                     case "validated":
+                    case "converted":
                         validationLog.Status = 3;
                         break;
                     case "rejected":
@@ -583,9 +584,11 @@ namespace CyroNor.JalvovikIO.Requests.Prototypes
             foreach (var machine in prototype.Bom.BomComponents)
             {
                 machine.IsDeleted = true;
-                // This assumes every existing component has a BomRouting. A component without one
-                // throws here.
-                machine.BomRouting.IsDeleted = true;
+                // A component without a routing has none to delete.
+                if (machine.BomRouting != null)
+                {
+                    machine.BomRouting.IsDeleted = true;
+                }
             }
 
             foreach (var machine in prototypeRowDTO.machines)
