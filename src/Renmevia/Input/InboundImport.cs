@@ -37,8 +37,8 @@ namespace CyroNor.Renmevia.Input
                 foreach (MimeEntity e in m.Attachments)
                 {
                     // When there is no Content-Disposition filename, the Content-Type name is used
-                    // instead.
-                    string filename = e.ContentDisposition?.FileName ?? e.ContentType.Name;
+                    // instead; an attachment with neither is rejected below as not valid.
+                    string filename = e.ContentDisposition?.FileName ?? e.ContentType.Name ?? string.Empty;
                     // Path.GetFileName strips any directory part from the attachment name. The
                     // prefix check below then rejects any name that still resolves outside the
                     // temporary folder, such as a name made only of "..".
@@ -266,7 +266,7 @@ namespace CyroNor.Renmevia.Input
 
                     }
                     //palets
-                    if (albaran.PieAlbaran.Palets.Any())
+                    if (albaran.PieAlbaran?.Palets?.Any() == true)
                     {
                         List<Palets> palets = new List<Palets>(albaran.PieAlbaran.Palets);
                         foreach (Palets pallet in palets)
@@ -298,13 +298,9 @@ namespace CyroNor.Renmevia.Input
                             if (((int?)supplierSubjectId).IsNullOrZero())
                             {
                                 errorAction("Renmevia: " + archivo.Name + " - Sujeto inexistente / no encontrado (Renmevia)", true);
-                                // If the warehouse subject is missing, the supplier-side movement
-                                // has already been added, so that pallet is left with only one
-                                // side recorded.
                                 continue;
                             }
                             m.SubjectId = supplierSubjectId;
-                            transaction.PalletMovements.Add(m);
 
                             PalletMovement m2 = new PalletMovement();
                             m2.ProductTransactionId = transaction.Id;
@@ -320,6 +316,8 @@ namespace CyroNor.Renmevia.Input
                                 continue;
                             }
                             m2.SubjectId = depositSubjectId;
+                            // Both sides of the pallet are added together, or neither.
+                            transaction.PalletMovements.Add(m);
                             transaction.PalletMovements.Add(m2);
                         }
                     }

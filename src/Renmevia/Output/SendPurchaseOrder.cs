@@ -180,10 +180,10 @@ namespace CyroNor.Renmevia.Output
                             line.LargoPlancha = productSheetDetail != null ? productSheetDetail.SheetLength.ToString("#####") : bom.BomDetail.SheetLength.ToString("#####");
                             line.Cantidad = purchaseOrderRow.MainQuantity.ToString("#######");
 
-                            // Printable notes of the row are joined with "-" and cut to 500
-                            // characters, e.g. notes "A" and "B" give "A-B".
+                            // Printable notes of the order and of the row are joined with "-" and
+                            // cut to 500 characters, e.g. notes "A" and "B" give "A-B".
                             var notes = container.Notes.Include("NoteUsage")
-                                                        .Where(x=> (x.NoteUsage.EntityName == "PurchaseOrder" || x.NoteUsage.EntityName == "PurchaseOrderRow") && !x.IsDeleted && x.TableRecordId == purchaseOrderRow.Id && x.NoteUsage.IsPrintable)
+                                                        .Where(x=> ((x.NoteUsage.EntityName == "PurchaseOrder" && x.TableRecordId == purchaseOrder.Id) || (x.NoteUsage.EntityName == "PurchaseOrderRow" && x.TableRecordId == purchaseOrderRow.Id)) && !x.IsDeleted && x.NoteUsage.IsPrintable)
                                                         .Select(x=>x.Text).ToList();
 
                             if(notes.Any())
@@ -285,8 +285,13 @@ namespace CyroNor.Renmevia.Output
 
                     return fileName;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    // The failure's message reaches the caller unless a check already gave one.
+                    if (!errors.Any())
+                    {
+                        errors.Add(ex.Message);
+                    }
                     return string.Empty;
                 }
             }
