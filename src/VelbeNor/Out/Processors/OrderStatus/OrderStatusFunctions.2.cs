@@ -38,12 +38,12 @@ namespace CyroNor.VelbeNor.Out.Processors.OrderStatus
             wasteToStockProductTransactionRow.MainMeasureUnitId = productTransactionRow.MainMeasureUnitId;
             wasteToStockProductTransactionRow.AlternativeMeasureUnitId = productTransactionRow.AlternativeMeasureUnitId;
             wasteToStockProductTransactionRow.MainQuantity = wasteQuantity.Quantity;
+            wasteToStockProductTransactionRow.Grammage = productTransactionRow.Grammage;
             MeasureUnitsHelpers.TryConvert(wasteToStockProductTransactionRow.ProductId, wasteToStockProductTransactionRow.MainMeasureUnitId, wasteToStockProductTransactionRow.AlternativeMeasureUnitId, wasteToStockProductTransactionRow.Dimension1, wasteToStockProductTransactionRow.Dimension2, wasteToStockProductTransactionRow.Grammage ?? 0, wasteToStockProductTransactionRow.MainQuantity, out var alternativeQuantity);
             var decimalsNumber = dbContext.Products.Where(x => x.Id == wasteToStockProductTransactionRow.ProductId).Select(x => x.ProductGroup.DecimalsNumber).First();
             // The converted quantity is rounded to the product group's decimals. First throws if
             // the product does not exist.
             wasteToStockProductTransactionRow.AlternativeQuantity = Math.Round(alternativeQuantity, decimalsNumber);
-            wasteToStockProductTransactionRow.Grammage = productTransactionRow.Grammage;
             wasteToStockProductTransactionRow.ProductCategoryId = productTransactionRow.ProductCategoryId;
             wasteToStockProductTransactionRow.ConaiId = productTransactionRow.ConaiId;
             wasteToStockProductTransactionRow.ProductionOrderRowId = productTransactionRow.ProductionOrderRowId;

@@ -40,14 +40,12 @@ namespace CyroNor.VelbeNor.Out.Processors.OrderStatus
                 MainMeasureUnitId = product.MainMeasureUnitId,
                 AlternativeMeasureUnitId = product.AlternativeMeasureUnitId,
                 MainQuantity = quantity,
+                Grammage = product.Grammage,
             };
 
-            // The conversion runs before Grammage is copied from the product, so it always
-            // receives 0 as grammage here.
             MeasureUnitsHelpers.TryConvert(productTransactionRow.ProductId, productTransactionRow.MainMeasureUnitId, productTransactionRow.AlternativeMeasureUnitId, productTransactionRow.Dimension1, productTransactionRow.Dimension2, productTransactionRow.Grammage ?? 0, productTransactionRow.MainQuantity, out decimal alternativeQuantity);
             // Rounds the alternative quantity to the decimals configured for the product group.
             productTransactionRow.AlternativeQuantity = Math.Round(alternativeQuantity, product.ProductGroup.DecimalsNumber);
-            productTransactionRow.Grammage = product.Grammage;
             productTransactionRow.ProductCategoryId = product.ProductCategoryId;
             productTransactionRow.ConaiId = product.ConaiId;
             productTransactionRow.ProductionOrderRowId = productionOrderRowRoutingStatus.ProductionOrderRowId;
@@ -75,10 +73,13 @@ namespace CyroNor.VelbeNor.Out.Processors.OrderStatus
                 .Where(x => x.Id == productionOrderRowRoutingStatusId)
                 .FirstAsync();
             var bom = productionOrderRowRoutingStatus.ProductionOrderRow.Product.Boms.Where(x => !x.IsDeleted).FirstOrDefault();
-            // When the product has no live bom, bomComponents is null and _getBomComponent throws
-            // on it instead of falling back to 0.
-            var bomComponents = bom?.BomComponents.Where(x => !x.IsDeleted).ToList();
-            // A missing component for the sequence gives product id 0.
+            // A product with no live bom, or a missing component for the sequence, gives product
+            // id 0.
+            if (bom == null)
+            {
+                return 0;
+            }
+            var bomComponents = bom.BomComponents.Where(x => !x.IsDeleted).ToList();
             return _getBomComponent(bomComponents, sequence)?.ProductId ?? 0;
         }
         private static decimal _getScale(DRDataTransferOutOrderStatus orderStatus, List<BomComponent> bomComponents, int sequence, bool isInputMaterial)

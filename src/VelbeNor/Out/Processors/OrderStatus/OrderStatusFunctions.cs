@@ -111,7 +111,7 @@ namespace CyroNor.VelbeNor.Out.Processors.OrderStatus
 				pt.IsDeleted = true;
 			}
 
-			return await dbContext.SaveChangesAsync() == 1;
+			return await dbContext.SaveChangesAsync() > 0;
 		}
 
 		/// <summary>
@@ -517,8 +517,8 @@ namespace CyroNor.VelbeNor.Out.Processors.OrderStatus
 			// The first waste that does not fit is split. A new record takes the row's remaining
 			// quantity, and the original keeps the rest for later rows. For example, with a row of
 			// 100 and wastes of 60 and 50, the 60 is assigned, leaving 40. The 50 is then split
-			// into 40 on this row and 10 carried forward.
-			if (wasteQuantities.Any() && wasteQuantities.Any(x => x.Quantity > rowQuantity))
+			// into 40 on this row and 10 carried forward. A row already used up takes no split.
+			if (rowQuantity > 0 && wasteQuantities.Any(x => x.Quantity > rowQuantity))
 			{
 				WasteQuantity wasteQuantity = wasteQuantities.First(x => x.Quantity > rowQuantity);
 				decimal newWasteQuantityQuantity = wasteQuantity.Quantity - rowQuantity;
@@ -526,13 +526,15 @@ namespace CyroNor.VelbeNor.Out.Processors.OrderStatus
 				{
 					ProductTransactionRowId = productTransactionRow.Id,
 					Quantity = rowQuantity,
-					WasteReasonId = wasteQuantity.WasteReasonId
+					WasteReasonId = wasteQuantity.WasteReasonId,
+					WasteReason = wasteQuantity.WasteReason
 				};
 				wasteQuantity.Quantity = newWasteQuantityQuantity;
 				dbContext.WasteQuantities.Add(newWasteQuantity);
 				if (wasteQuantity.WasteReason.ShouldReturnQuantityToStock)
 				{
-					await _returnWasteQuantityToStock(dbContext, wasteQuantity, productTransactionRow);
+					// The quantity booked on this row goes back to stock; the remainder waits for later rows.
+					await _returnWasteQuantityToStock(dbContext, newWasteQuantity, productTransactionRow);
 				}
 			}
 		}

@@ -76,7 +76,7 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
 
                 // The pallet is loaded on its inbound row again; with no such row nothing is
                 // saved.
-                return await dbContext.SaveChangesAsync() == 1;
+                return await dbContext.SaveChangesAsync() > 0;
             }
 
             return false;
@@ -175,7 +175,7 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
                 .ToListAsync())
                 .ForEach(x => { x.Quantity = newPalletQuantity; });
 
-            return await dbContext.SaveChangesAsync() == 1;
+            return await dbContext.SaveChangesAsync() > 0;
         }
 
         public static async Task<bool> TransferTo(Pallet pallet, ErpDatabaseContainer dbContext, int toDepositId)
@@ -496,7 +496,7 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
             };
 
             dbContext.BackInStockPallets.Add(backInStockPallet);
-            if (await dbContext.SaveChangesAsync() == 1)
+            if (await dbContext.SaveChangesAsync() > 0)
             {
                 if (OutputProcessorsUtils.IsMilalor())
                 {
@@ -641,8 +641,7 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
                 await _addMultiBomAssemblerProductTransactionRows(palletStatus, depositId, pallet, dbContext);
             }
 
-            // Returns true only when the save writes exactly one entity; saves that touch several
-            // rows return false even when they succeed.
+            // Returns true when the save writes the pallet's load.
             return await _addToProductTransactionRow(productTransactionRow, pallet, dbContext);
         }
 
@@ -1064,13 +1063,13 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
         private static async Task<bool> _addToProductTransactionRow(ProductTransactionRow productTransactionRow, Pallet pallet, ErpDatabaseContainer dbContext, bool isLoad = true)
         {
             pallet.AddToTransformation(productTransactionRow, dbContext, isLoad);
-            return await dbContext.SaveChangesAsync() == 1;
+            return await dbContext.SaveChangesAsync() > 0;
         }
 
         private static async Task<bool> _removeFromProductTransactionRow(ProductTransactionRow productTransactionRow, Pallet pallet, ErpDatabaseContainer dbContext, bool isLoad = true, bool managePallet = true)
         {
             pallet.RemoveFromTransformation(productTransactionRow, dbContext, isLoad, managePallet);
-            return await dbContext.SaveChangesAsync() == 1;
+            return await dbContext.SaveChangesAsync() > 0;
         }
 
         public static async Task<bool> OpenSalesOrderRow(int productionOrderRowId, ErpDatabaseContainer dbContext)
