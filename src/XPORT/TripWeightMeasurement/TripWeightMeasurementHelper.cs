@@ -34,7 +34,7 @@ namespace CyroNor.XPORT.TripWeightMeasurement
                 var cts = new CancellationTokenSource(timeoutMs);
 
                 // On va essayer la connection
-                await client.ConnectAsync(XPORTManager.IPAddress, XPORTManager.Port);
+                await client.ConnectAsync(XPORTManager.IPAddress, XPORTManager.Port, cts.Token);
 
                 using (var stream = client.GetStream())
                 {
@@ -44,12 +44,12 @@ namespace CyroNor.XPORT.TripWeightMeasurement
 
                     // Envoi de la commande XPORT
                     byte[] data = Encoding.ASCII.GetBytes("SI\r\n");
-                    await stream.WriteAsync(data, 0, data.Length);
+                    await stream.WriteAsync(data, 0, data.Length, cts.Token);
 
                     // Lecture ACK immediate
                     byte[] ackBuffer = new byte[64];
                     // One read of up to 64 bytes is taken as the whole acknowledgement.
-                    int ackBytes = await stream.ReadAsync(ackBuffer, 0, ackBuffer.Length);
+                    int ackBytes = await stream.ReadAsync(ackBuffer, 0, ackBuffer.Length, cts.Token);
                     string ackResponse = Encoding.ASCII.GetString(ackBuffer, 0, ackBytes).Trim();
 
                     // XPORT doit repondre "+ACK" si c'est un type supporté
@@ -59,10 +59,20 @@ namespace CyroNor.XPORT.TripWeightMeasurement
                     }
 
                     // Lecture de la donnee de pesee
-                    byte[] dataBuffer = new byte[64];
-                    // Likewise, one read of up to 64 bytes is taken as the whole weight line.
-                    int readBytes = await stream.ReadAsync(dataBuffer, 0, dataBuffer.Length);
-                    string response = Encoding.ASCII.GetString(dataBuffer, 0, readBytes).Trim();
+                    // The weight line may come in the same read, after the acknowledgement's line;
+                    // otherwise one read of up to 64 bytes is taken as the whole weight line.
+                    string[] ackLines = ackResponse.Split(new[] { '\n' }, 2);
+                    string response;
+                    if (ackLines.Length > 1)
+                    {
+                        response = ackLines[1].Trim();
+                    }
+                    else
+                    {
+                        byte[] dataBuffer = new byte[64];
+                        int readBytes = await stream.ReadAsync(dataBuffer, 0, dataBuffer.Length, cts.Token);
+                        response = Encoding.ASCII.GetString(dataBuffer, 0, readBytes).Trim();
+                    }
 
                     // Extraction du poids
                     string numeric = new string(response.Where(c => char.IsDigit(c) || c == '.' || c == '-').ToArray());
