@@ -74,9 +74,8 @@ namespace CyroNor.Esolver.Requests
                     {
                         if (ex.InnerException != null)
                         {
-                            // Reads two levels down, so this throws NullReferenceException when
-                            // the first inner exception has no inner exception of its own.
-                            throw new EsolverExceptions("Error on Saving", ex.InnerException.InnerException.Message);
+                            // Reads two levels down where there is a second level.
+                            throw new EsolverExceptions("Error on Saving", (ex.InnerException.InnerException ?? ex.InnerException).Message);
                         }
                     }
                     throw new EsolverExceptions("Error on Saving", ex.Message);

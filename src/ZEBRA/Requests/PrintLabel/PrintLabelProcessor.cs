@@ -80,10 +80,8 @@ namespace CyroNor.ZEBRA.Requests.PrintLabel
 
 							if (depositAssociated != null)
 							{
-								// FirstOrDefault is dereferenced straight away, so a deposit link
-								// to a deposit row that is absent throws a NullReferenceException
-								// here.
-								depositCode = dbContext.Deposits.FirstOrDefault(x => x.Id == depositAssociated.TableRecordId).Code;
+								// A deposit link to a deposit row that is absent leaves no code.
+								depositCode = dbContext.Deposits.FirstOrDefault(x => x.Id == depositAssociated.TableRecordId)?.Code;
 								cyroNorion.ImportCode = depositCode;
 							}
 						}
