@@ -162,7 +162,7 @@ namespace CyroNor.Renmevia.Output
                             }
 
                             line.DireccionEnvio = "1 ";
-                            line.FechaEntrega = purchaseOrderRow.DeliveryDate.ToString("yyyy/MM/dd");
+                            line.FechaEntrega = purchaseOrderRow.DeliveryDate.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
                             line.HoraEntrega = "12";
                             line.DiasMargen = "0";
 
