@@ -55,9 +55,9 @@ namespace CyroNor
 
                     // A new MongoClient is built on every call. Entries go to database
                     // "Jalvovik_Data", collection "RestRequests".
-                    var client1 = new MongoClient(ConfigurationManager.ConnectionStrings["RestRequestLog"].ConnectionString);
+                    var mongoClient = new MongoClient(ConfigurationManager.ConnectionStrings["RestRequestLog"].ConnectionString);
 
-                    var database = client1.GetDatabase("Jalvovik_Data");
+                    var database = mongoClient.GetDatabase("Jalvovik_Data");
 
                     var collection = database.GetCollection<RestRequestLog>("RestRequests");
 
