@@ -64,8 +64,7 @@ namespace CyroNor.ApiSAP
                 var response = await Requests.Customer.Helper.Get(customer.Code, null);
                 // Takes the first match; an empty result list throws here instead of returning
                 // null.
-                var customerName = response.value[0].CardCode;
-                return customerName;
+                return response.value[0].CardCode;
             }
         }
 
@@ -78,8 +77,7 @@ namespace CyroNor.ApiSAP
             {
                 // Null filters ask for all records; only the count is returned.
                 var response = await Requests.Customer.Helper.Get(null, null);
-                var items = response.value.Length;
-                return items;
+                return response.value.Length;
             }
         }
 
@@ -92,8 +90,7 @@ namespace CyroNor.ApiSAP
             {
                 var supplier = await dbContext.Suppliers.Where(x => x.Id == supplierId).FirstAsync();
                 var response = await Requests.Supplier.Helper.Get(supplier.Code, null);
-                var supplierName = response.value[0].CardCode;
-                return supplierName;
+                return response.value[0].CardCode;
             }
         }
 
@@ -105,8 +102,7 @@ namespace CyroNor.ApiSAP
             using (var dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
             {
                 var response = await Requests.Supplier.Helper.Get(null, null);
-                var items = response.value.Length;
-                return items;
+                return response.value.Length;
             }
         }
 
