@@ -27,9 +27,9 @@ namespace CyroNor.ArtiosCad.Processors
 
         public ArtiosCadExceptions() { }
 
-        public ArtiosCadExceptions(List<ArtiosCadException> ArtiosCadExceptions)
+        public ArtiosCadExceptions(List<ArtiosCadException> exceptions)
         {
-            Exceptions.AddRange(ArtiosCadExceptions);
+            Exceptions.AddRange(exceptions);
         }
 
         public ArtiosCadExceptions(string title, string message)

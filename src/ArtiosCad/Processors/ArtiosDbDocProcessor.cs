@@ -288,7 +288,7 @@ namespace CyroNor.ArtiosCad.Processors
 			{
 				Code = _buildVersionCode(bomProject, design),
 				CustomerId = bomProject.CustomerId,
-				UserId = 1, // ARTIOSCAD
+				UserId = ArtiosCadUserId,
 				BomStatusId = await dbContext.BomStatus
 					.Where(x => x.IsDefault && !x.IsDeleted)
 					.Select(x => x.Id)
@@ -359,7 +359,7 @@ namespace CyroNor.ArtiosCad.Processors
 			{
 				Code = code,
 				Type = 4,
-				UserId = 1, // ARTIOSCAD
+				UserId = ArtiosCadUserId,
 				CustomerId = bomProject.CustomerId,
 				VersionDate = DateTime.Now,
 				VersionNumber = 0,
@@ -557,17 +557,16 @@ namespace CyroNor.ArtiosCad.Processors
 			{
 				using (ErpDatabaseContainer addDbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
 				{
-					int tableId = bomProjectTableId;
 					// DefaultIfEmpty(0) makes the first definition of the table get Sequence 1.
 					int sequence = await addDbContext.AdditionalFieldDefinitions
-						.Where(x => x.TableId == tableId && !x.IsDeleted)
+						.Where(x => x.TableId == bomProjectTableId && !x.IsDeleted)
 						.Select(x => x.Sequence)
 						.DefaultIfEmpty(0)
 						.MaxAsync();
 
 					additionalFieldDefinition = new AdditionalFieldDefinition
 					{
-						TableId = tableId,
+						TableId = bomProjectTableId,
 						Sequence = sequence + 1,
 						Name = name,
 						Description = name,
