@@ -40,9 +40,7 @@ namespace CyroNor.CydaVan.Output
         /// </summary>
         public static string TextXML(int purchaseOrderId)
         {
-            var xmlFile = _createXML(purchaseOrderId, out _);
-
-            return xmlFile;
+            return _createXML(purchaseOrderId, out _);
         }
 
         private static string _createXML(int purchaseOrderId, out List<string> errors)
@@ -91,8 +89,8 @@ namespace CyroNor.CydaVan.Output
                         // the BOM.
                         if (bomId.IsNullOrZero())
                         {
-                            var productid = dbContext.ProductionOrderRows.Where(x => x.Id == purchaseOrderRow.ProductionOrderRowId).Select(x => x.ProductId).FirstOrDefault();
-                            bomId = dbContext.Boms.Where(x => x.ProductId == productid).Select(x => x.Id).FirstOrDefault();
+                            var productId = dbContext.ProductionOrderRows.Where(x => x.Id == purchaseOrderRow.ProductionOrderRowId).Select(x => x.ProductId).FirstOrDefault();
+                            bomId = dbContext.Boms.Where(x => x.ProductId == productId).Select(x => x.Id).FirstOrDefault();
                             productSheetDetail = dbContext.ProductSheetDetails.Include(x => x.ProductSheetDetailScoreTypes).Where(x => x.ProductId == purchaseOrderRow.ProductId && !x.IsDeleted)?.FirstOrDefault();
                         }
 
@@ -285,9 +283,7 @@ namespace CyroNor.CydaVan.Output
             {
                 new System.Net.Mail.Attachment(filePath),
             };
-            var email = new Email(recipients, subject, CydavanManager.Body, attachments);
-
-            return email;
+            return new Email(recipients, subject, CydavanManager.Body, attachments);
         }
 
         private static string _buildCustomNotes(List<string> machineCodes, Bom bom, ErpDatabaseContainer dbContext, List<Note> customNotes)

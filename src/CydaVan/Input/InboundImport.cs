@@ -177,9 +177,9 @@ namespace CyroNor.CydaVan.Input
                     }
                     // Parsed with the current culture, so the same text can give a different day,
                     // or fail, depending on the machine's regional settings.
-                    if (DateTime.TryParse(albaranCompra.CabeceraAlbaran.Fecha, out DateTime d))
+                    if (DateTime.TryParse(albaranCompra.CabeceraAlbaran.Fecha, out DateTime documentDate))
                     {
-                        newInbound.DocumentDate = d;
+                        newInbound.DocumentDate = documentDate;
                     }
                     else
                     {
@@ -234,9 +234,9 @@ namespace CyroNor.CydaVan.Input
                             errorAction("Cydavan: " + info.Name + " - Id de línea no válido", false);
                             return null;
                         }
-                        if (int.TryParse(rowNumberString, out int i))
+                        if (int.TryParse(rowNumberString, out int rowNumber))
                         {
-                            parsedRowNumber = i;
+                            parsedRowNumber = rowNumber;
                         }
                         PurchaseOrderRow purchaseOrderRow = context.PurchaseOrderRows.Include("PurchaseOrder").Include("Product").Where(x => !x.IsDeleted && x.PurchaseOrder.DocumentNumber == documentnumber && x.RowNumber == parsedRowNumber).FirstOrDefault();
 
@@ -296,8 +296,8 @@ namespace CyroNor.CydaVan.Input
                         newProductTransactionRow.AlternativeQuantity = convertedValue;
                         // .Value throws when the order row has no invoice unit, and the outer
                         // catch then drops the whole document.
-                        MeasureUnitsHelpers.TryConvert(newProductTransactionRow.ProductId, newProductTransactionRow.MainMeasureUnitId, newProductTransactionRow.InvoiceMeasureUnitId.Value, newProductTransactionRow.Dimension1, newProductTransactionRow.Dimension2, newProductTransactionRow.Grammage.GetValueOrDefault(), newProductTransactionRow.MainQuantity, out decimal _valor);
-                        newProductTransactionRow.InvoiceQuantity = _valor;
+                        MeasureUnitsHelpers.TryConvert(newProductTransactionRow.ProductId, newProductTransactionRow.MainMeasureUnitId, newProductTransactionRow.InvoiceMeasureUnitId.Value, newProductTransactionRow.Dimension1, newProductTransactionRow.Dimension2, newProductTransactionRow.Grammage.GetValueOrDefault(), newProductTransactionRow.MainQuantity, out decimal invoiceQuantity);
+                        newProductTransactionRow.InvoiceQuantity = invoiceQuantity;
 
                         // A certificate from the XML takes precedence; the purchase order row's
                         // certificate is only the fallback.
@@ -352,11 +352,11 @@ namespace CyroNor.CydaVan.Input
                             }
                             palletMovement.SubjectId = subjectId;
 
-                            PalletMovement wharehouseMovement = new PalletMovement();
-                            wharehouseMovement.ProductTransactionId = newInbound.Id;
-                            wharehouseMovement.ProductId = palletType.PalletTypeDetails.Where(x => !x.IsDeleted).OrderBy(x => x.Sequence).Select(x => x.ProductId).FirstOrDefault();
-                            wharehouseMovement.Quantity = pallet.UnidadesPalet;
-                            wharehouseMovement.IsDeleted = false;
+                            PalletMovement warehouseMovement = new PalletMovement();
+                            warehouseMovement.ProductTransactionId = newInbound.Id;
+                            warehouseMovement.ProductId = palletType.PalletTypeDetails.Where(x => !x.IsDeleted).OrderBy(x => x.Sequence).Select(x => x.ProductId).FirstOrDefault();
+                            warehouseMovement.Quantity = pallet.UnidadesPalet;
+                            warehouseMovement.IsDeleted = false;
 
                             int depositTableId = context.Tables.Where(x => x.EntityName == "Deposit").Select(x => x.Id).FirstOrDefault();
                             int depositSubjectId = context.Subjects.Where(x => !x.IsDeleted && x.TableId == depositTableId && x.TableRecordId == newInbound.DepositId).Select(x => x.Id).FirstOrDefault();
@@ -367,9 +367,9 @@ namespace CyroNor.CydaVan.Input
                                
                                 continue;
                             }
-                            wharehouseMovement.SubjectId = depositSubjectId;
+                            warehouseMovement.SubjectId = depositSubjectId;
                             newInbound.PalletMovements.Add(palletMovement);
-                            newInbound.PalletMovements.Add(wharehouseMovement);
+                            newInbound.PalletMovements.Add(warehouseMovement);
                         }
                     }
                 }
