@@ -157,9 +157,9 @@ namespace CyroNor.Ellarix
                 // A numeric ImportCode other than -1 narrows the run to that one account;
                 // otherwise every item is handled. For example, "1050" keeps only items whose
                 // cuenta.ncta is 1050.
-                if (!string.IsNullOrWhiteSpace(cyroNorion.ImportCode) && cyroNorion.ImportCode != "-1" && int.TryParse(cyroNorion.ImportCode, out int ic))
+                if (!string.IsNullOrWhiteSpace(cyroNorion.ImportCode) && cyroNorion.ImportCode != "-1" && int.TryParse(cyroNorion.ImportCode, out int account))
                 {
-                    toCheck = ic;
+                    toCheck = account;
                 }
                 foreach (var item in response.items.Where(
                     x =>

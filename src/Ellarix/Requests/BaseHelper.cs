@@ -20,7 +20,6 @@ namespace CyroNor.Ellarix.Requests
             {
                 throw new Exception("Entity not found");
             }
-            RoutesManager rm = new RoutesManager();
             // The route is found by reflection, so RequestName must equal a static property name
             // of RoutesManager; otherwise GetProperty gives null and this throws.
             var path = typeof(RoutesManager).GetProperty(cyroNorion.RequestName).GetValue(null).ToString();
@@ -81,9 +80,9 @@ namespace CyroNor.Ellarix.Requests
         {
         }
 
-        public EllarixExceptions(List<EllarixException> EllarixExceptions)
+        public EllarixExceptions(List<EllarixException> exceptions)
         {
-            Exceptions.AddRange(EllarixExceptions);
+            Exceptions.AddRange(exceptions);
         }
 
         public EllarixExceptions(string title, string message)

@@ -31,8 +31,7 @@ namespace CyroNor.Ellarix.Requests.Customers
                     throw new Exception("customer not found");
                 }
 
-                var response = await BaseHelper.GetEntities(cyroNorion, body);
-                return response;
+                return await BaseHelper.GetEntities(cyroNorion, body);
             }
             catch (Exception ex)
             {
@@ -155,7 +154,7 @@ namespace CyroNor.Ellarix.Requests.Customers
                 customer.DeadlineId = dbContext.Deadlines.Where(x => !x.IsDeleted && x.IsCustomerDefault).Select(x => x.Id).FirstOrDefault();
             }
             // Any status other than exactly "Activo" marks the customer inactive.
-            customer.IsActive = item.cliente.estado == "Activo" ? true : false;
+            customer.IsActive = item.cliente.estado == "Activo";
             var salesAgentCode = item.cliente.vendedor.ToString();
             //Customer agent
             customer.SalesAgentId = dbContext.SalesAgents.Where(x => !x.IsDeleted && x.Code == salesAgentCode).Select(x => x.Id).FirstOrDefault();
@@ -165,7 +164,7 @@ namespace CyroNor.Ellarix.Requests.Customers
 
             // These defaults are written on every import, so any local edits to these fields are
             // overwritten.
-            customer.CustomerTypeId = (int)AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.CustomerTypes:Effective");
+            customer.CustomerTypeId = AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.CustomerTypes:Effective");
             customer.CarriageTypeId = dbContext.CarriageTypes.Where(x => !x.IsDeleted && x.IsDefault).Select(x => x.Id).FirstOrDefault();
             customer.TransportTypeId = dbContext.TransportTypes.Where(x => !x.IsDeleted && x.IsDefault).Select(x => x.Id).FirstOrDefault();
             customer.VatId = dbContext.Vats.Where(x => !x.IsDeleted && x.IsDefault).Select(x => x.Id).FirstOrDefault();

@@ -41,11 +41,11 @@ namespace CyroNor.Ellarix.Requests.DispatchOrder
         {
             RestRequest request = new RestRequest(RoutesManager.DispatchOrder, Method.Post);
 
-            Body productTransaction;
+            Body body;
 
             try
             {
-                productTransaction = await _buildBody(productTransactionId);
+                body = await _buildBody(productTransactionId);
             }
             catch (Exception e)
             {
@@ -59,7 +59,7 @@ namespace CyroNor.Ellarix.Requests.DispatchOrder
                 }
             }
 
-            request.AddJsonBody(productTransaction);
+            request.AddJsonBody(body);
 
             var client = EllarixClient.Get();
             var response = await client.ExecuteAsync<Response>(request);

@@ -36,11 +36,11 @@ namespace CyroNor.Ellarix.Requests.Product
         {
             RestRequest request = new RestRequest(RoutesManager.Product, Method.Post);
 
-            Body oBody;
+            Body body;
 
             try
             {
-                oBody = await _buildBody(productId);
+                body = await _buildBody(productId);
             }
             catch (Exception e)
             {
@@ -54,7 +54,7 @@ namespace CyroNor.Ellarix.Requests.Product
                 }
             }
 
-            request.AddJsonBody(oBody);
+            request.AddJsonBody(body);
 
             var client = EllarixClient.Get();
             // The call is logged before the status is checked, so failed requests are logged too.

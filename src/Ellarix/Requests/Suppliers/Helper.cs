@@ -55,12 +55,11 @@ namespace CyroNor.Ellarix.Requests.Suppliers
                         razon_soc = supplier.Name1,
                     };
                 }
-                Body body = new Body()
+                return new Body()
                 {
                     p_tipo = "proveedores",
                     p_filtros = pFilters
                 };
-                return body;
             }
         }
 
@@ -107,16 +106,16 @@ namespace CyroNor.Ellarix.Requests.Suppliers
             supplier.FaxNumber = item.cuenta.fax;
             // The fiscal name is matched in upper case against the remote text, but payment method
             // descriptions are matched in mixed case; a null fiscal name would throw on Contains.
-            string postTrasPayName = item.cuenta.nom_cdfiscal;
-            if (postTrasPayName.Contains("EXPORTACION"))
+            string vatTypeDescription = item.cuenta.nom_cdfiscal;
+            if (vatTypeDescription.Contains("EXPORTACION"))
             {
                 supplier.PaymentMethodId = dbContext.PaymentMethods.Where(x => !x.IsDeleted && x.Description.Contains("Exportacion")).Select(x => x.Id).FirstOrDefault();
             }
-            else if (postTrasPayName.Contains("INSCRIPTO"))
+            else if (vatTypeDescription.Contains("INSCRIPTO"))
             {
                 supplier.PaymentMethodId = dbContext.PaymentMethods.Where(x => !x.IsDeleted && x.Description.Contains("Local")).Select(x => x.Id).FirstOrDefault();
             }
-            else if (postTrasPayName.Contains("IMPORTACION"))
+            else if (vatTypeDescription.Contains("IMPORTACION"))
             {
                 supplier.PaymentMethodId = dbContext.PaymentMethods.Where(x => !x.IsDeleted && x.Description.Contains("Importacion")).Select(x => x.Id).FirstOrDefault();
             }
