@@ -29,9 +29,7 @@ namespace CyroNor.Ellarix
             var clientOptions = new RestClientOptions(RoutesManager.Domain);
             if (IsAuthenticated)
             {
-                var param = new OAuth2AuthorizationRequestHeaderAuthenticator(Token, "Bearer");
-
-                clientOptions.Authenticator = param;
+                clientOptions.Authenticator = new OAuth2AuthorizationRequestHeaderAuthenticator(Token, "Bearer");
             }
 
             RestClient client = new RestClient(clientOptions);
