@@ -106,9 +106,9 @@ namespace CyroNor.Esolver.Requests
         public EsolverExceptions()
         {
         }
-        public EsolverExceptions(List<EsolverException> peltezoExceptions)
+        public EsolverExceptions(List<EsolverException> exceptions)
         {
-            this.Exceptions.AddRange(peltezoExceptions);
+            this.Exceptions.AddRange(exceptions);
         }
         public EsolverExceptions(String title, String message)
         {

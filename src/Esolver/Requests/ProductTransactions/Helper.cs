@@ -171,8 +171,8 @@ namespace CyroNor.Esolver.Requests.ProductTransactions
                 throw new Exception("Error on executing _generateCsv: " + ex.Message);
             }
         }
-        private static void _writeCsvFromDataTable(StreamWriter streamWriter, DataTable dataTabe) {
-            foreach (DataRow dr in dataTabe.Rows)
+        private static void _writeCsvFromDataTable(StreamWriter streamWriter, DataTable dataTable) {
+            foreach (DataRow dr in dataTable.Rows)
             {
                 List<String> lineArray = new List<string>();
                 foreach (var value in dr.ItemArray)

@@ -101,7 +101,7 @@ namespace CyroNor.Esolver.Requests.Products
                 string fileName = string.Empty;
                 // First throws if the product id does not exist, and that surfaces as a
                 // _generateCsv error.
-                var p = dbContext.Products.Where(x => x.Id == productId)
+                var product = dbContext.Products.Where(x => x.Id == productId)
                                           .Select(x => new
                                           {
                                               ProductGroupCode = x.ProductGroup.Code,
@@ -111,7 +111,7 @@ namespace CyroNor.Esolver.Requests.Products
 
                 // The millisecond timestamp keeps repeated exports of the same product from
                 // colliding, e.g. ART_G1_P100_20240101120000123.
-                fileName = $"ART_{p.ProductGroupCode}_{p.Code}_{DateTime.Now:yyyyMMddHHmmssfff}." + BaseHelper.Extension;
+                fileName = $"ART_{product.ProductGroupCode}_{product.Code}_{DateTime.Now:yyyyMMddHHmmssfff}." + BaseHelper.Extension;
                 var tmpFilePath = Path.Combine(Path.GetTempPath(), fileName);
                 // Writes UTF-8 with a byte order mark. The file is built in the temp folder first,
                 // so the target folder only ever receives a finished file.
