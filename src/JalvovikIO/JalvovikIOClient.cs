@@ -28,8 +28,7 @@ namespace CyroNor.JalvovikIO
             var options = new RestClientOptions(RoutesManager.Domain);
             if (IsAuthenticated)
             {
-                OAuth2AuthorizationRequestHeaderAuthenticator authenticator = new(Token, "Bearer");
-                options.Authenticator = authenticator;
+                options.Authenticator = new OAuth2AuthorizationRequestHeaderAuthenticator(Token, "Bearer");
                 options.Interceptors.Add(new HeaderInterceptor());
             }
 

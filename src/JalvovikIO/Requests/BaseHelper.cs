@@ -33,9 +33,9 @@ namespace CyroNor.JalvovikIO.Requests
         {
         }
 
-        public JalvovikIOExceptions(List<JalvovikIOException> JalvovikIOExceptions)
+        public JalvovikIOExceptions(List<JalvovikIOException> exceptions)
         {
-            Exceptions.AddRange(JalvovikIOExceptions);
+            Exceptions.AddRange(exceptions);
         }
 
         public JalvovikIOExceptions(string title, string message)

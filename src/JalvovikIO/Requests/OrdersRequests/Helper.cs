@@ -402,8 +402,7 @@ namespace CyroNor.JalvovikIO.Requests.OrdersRequests
         {
             try
             {
-                var response = await Delete(objectModel);
-                return response;
+                return await Delete(objectModel);
             }
             catch (Exception)
             {
@@ -437,8 +436,7 @@ namespace CyroNor.JalvovikIO.Requests.OrdersRequests
         {
             try
             {
-                var response = await Accept(id);
-                return response;
+                return await Accept(id);
             }
             catch (Exception)
             {

@@ -128,7 +128,7 @@ namespace CyroNor.JalvovikIO.Requests.Prototypes
                         int tableId = dbContext.Tables.Where(x => x.EntityName == "Prototype").Select(x => x.Id).FirstOrDefault();
                         // Takes the next sequence after the largest live one. With no definitions,
                         // -1 + 1 gives 0; with sequences 0 to 4 it gives 5.
-                        int maxSequenceNumber = dbContext.AdditionalFieldDefinitions.Where(x => x.Table.EntityName == "Prototype" && !x.IsDeleted).Select(x => x.Sequence).DefaultIfEmpty(-1).Max() + 1;
+                        int nextSequenceNumber = dbContext.AdditionalFieldDefinitions.Where(x => x.Table.EntityName == "Prototype" && !x.IsDeleted).Select(x => x.Sequence).DefaultIfEmpty(-1).Max() + 1;
 
                         fieldDefinition = new AdditionalFieldDefinition
                         {
@@ -136,7 +136,7 @@ namespace CyroNor.JalvovikIO.Requests.Prototypes
                             Name = "jalvovikio_uuid",
                             Description = "jalvovikio_uuid",
                             FieldType = "nvarchar(200)",
-                            Sequence = maxSequenceNumber,
+                            Sequence = nextSequenceNumber,
                             ShouldSync = false
                         };
                     }
@@ -221,8 +221,8 @@ namespace CyroNor.JalvovikIO.Requests.Prototypes
                             prototypeDTO.validationStatus = "validated";
                             // A validated prototype counts as "converted" once any live Bom names
                             // this prototype's Bom as its OriginalBomId.
-                            var relatedBom = dbContext.Boms.Where(x => x.OriginalBomId == prototype.BomId && !x.IsDeleted).Any();
-                            if (relatedBom)
+                            var hasRelatedBom = dbContext.Boms.Where(x => x.OriginalBomId == prototype.BomId && !x.IsDeleted).Any();
+                            if (hasRelatedBom)
                             {
                                 prototypeDTO.validationStatus = "converted";
                             }
@@ -581,13 +581,13 @@ namespace CyroNor.JalvovikIO.Requests.Prototypes
         /// </summary>
         private static async Task _setPrototypeBomMachinesProperties(ErpDatabaseContainer dbContext, Prototype prototype, PrototypeDTO prototypeDTO, PrototypeRowDTO prototypeRowDTO)
         {
-            foreach (var machine in prototype.Bom.BomComponents)
+            foreach (var bomComponent in prototype.Bom.BomComponents)
             {
-                machine.IsDeleted = true;
+                bomComponent.IsDeleted = true;
                 // A component without a routing has none to delete.
-                if (machine.BomRouting != null)
+                if (bomComponent.BomRouting != null)
                 {
-                    machine.BomRouting.IsDeleted = true;
+                    bomComponent.BomRouting.IsDeleted = true;
                 }
             }
 

@@ -64,9 +64,9 @@ namespace CyroNor.JalvovikIO.Requests.SalesCatalogRows
 
 
                 // Batches of 500, so 1,200 rows make three requests of 500, 500 and 200.
-                var dataChunck = data.ChunkBy(500);
+                var dataChunks = data.ChunkBy(500);
 
-                foreach (var item in dataChunck)
+                foreach (var item in dataChunks)
                 {
                     var request = new RestRequest(RoutesManager.SalesCatalogRow + RoutesManager.AddMany, Method.Post);
                     request.AddJsonBody(item);

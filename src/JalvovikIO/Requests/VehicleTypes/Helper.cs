@@ -63,8 +63,8 @@ namespace CyroNor.JalvovikIO.Requests.VehicleTypes
             {
                 // Sends at most 500 rows per request, so 1200 rows take 3 posts. Chunks already
                 // posted stay on the portal if a later one fails.
-                var chuncksOrders = body.ChunkBy(500);
-                foreach (var chunk in chuncksOrders)
+                var chunks = body.ChunkBy(500);
+                foreach (var chunk in chunks)
                 {
                     var request = new RestRequest($"{RoutesManager.VehicleTypes}{RoutesManager.AddMany}", Method.Post)
                         .AddJsonBody(chunk);
