@@ -81,7 +81,7 @@ namespace CyroNor.MIREVIK
                     document.RenameWorksheet(SLDocument.DefaultFirstSheetName, "PACKING LIST");
 
                     #region Mirevik Items
-                    List<MirevikItem> MirevikItems = new List<MirevikItem>();
+                    List<MirevikItem> mirevikItems = new List<MirevikItem>();
                     // The Include paths load every navigation read below. A pallet whose
                     // production order row, order or inbound row is null will throw inside the
                     // lambda.
@@ -91,13 +91,13 @@ namespace CyroNor.MIREVIK
                         .Include("ProductTransactionRow.ProductTransaction").Where(x => !x.IsDeleted && x.ProductTransactionRow.ProductTransactionId == productTransactionId).ToList()
                         .ForEach(x =>
                         {
-                            MirevikItems.Add(new MirevikItem() {
+                            mirevikItems.Add(new MirevikItem() {
                                     CodArticolo = x.ProductTransactionRow.Product.Code,
                                     DescArticolo = x.ProductTransactionRow.Product.Description1,
                                     SSCC = x.Pallet.Sscc,
                                     Quantita = x.Quantity,
                                     LoadDocument = x.Pallet.InboundProductTransactionRow.ProductTransaction,
-                                    Commessa = x.ProductTransactionRow.ProductionOrderRow.Order.DocumentNumber + "." + ("00" + ((x.ProductTransactionRow.ProductionOrderRow.RowNumber + 1).ToString()).ToString()).Right(2),
+                                    Commessa = x.ProductTransactionRow.ProductionOrderRow.Order.DocumentNumber + "." + ("00" + (x.ProductTransactionRow.ProductionOrderRow.RowNumber + 1).ToString()).Right(2),
                                     NumeroDTT = x.ProductTransactionRow.ProductTransaction.DocumentNumber
                             });
                         });
@@ -115,47 +115,47 @@ namespace CyroNor.MIREVIK
                     SLStyle baseTextStyle = new SLStyle() { FormatCode = "0", Font = { FontSize = 11 } };
                     _setBaseStyle(baseTextStyle);
 
-                    List<string> Headers = new List<string> { "SSCC", "Commessa", "Data di Produzione", "Codice Articolo", "Descrizione Articolo", "Quantità" };
+                    List<string> headers = new List<string> { "SSCC", "Commessa", "Data di Produzione", "Codice Articolo", "Descrizione Articolo", "Quantità" };
 
-                    foreach (string header in Headers)
+                    foreach (string header in headers)
                     {
-                        document.SetCellValue(1, Headers.IndexOf(header) + 1, header);
-                        document.SetCellStyle(1, Headers.IndexOf(header) + 1, baseHeaderStyle);
+                        document.SetCellValue(1, headers.IndexOf(header) + 1, header);
+                        document.SetCellStyle(1, headers.IndexOf(header) + 1, baseHeaderStyle);
                     }
-                    int cab = 2;
+                    int row = 2;
                     // The header style is changed only after the header cells are styled. It is
                     // not used again.
                     baseHeaderStyle.Font.Bold = false;
                     baseHeaderStyle.Font.FontSize = 11;
-                    if (MirevikItems.Any())
+                    if (mirevikItems.Any())
                     {
-                        foreach (MirevikItem item in MirevikItems)
+                        foreach (MirevikItem item in mirevikItems)
                         {
-                            document.SetCellValue(cab, 1, item.SSCC);
-                            document.SetCellValue(cab, 2, item.Commessa);
-                            document.SetCellValue(cab, 3, item.DataProduzione.ToString("dd/MM/yyyy"));
-                            document.SetCellValue(cab, 4, item.CodArticolo);
-                            document.SetCellValue(cab, 5, item.DescArticolo);
-                            document.SetCellValue(cab, 6, item.Quantita);
+                            document.SetCellValue(row, 1, item.SSCC);
+                            document.SetCellValue(row, 2, item.Commessa);
+                            document.SetCellValue(row, 3, item.DataProduzione.ToString("dd/MM/yyyy"));
+                            document.SetCellValue(row, 4, item.CodArticolo);
+                            document.SetCellValue(row, 5, item.DescArticolo);
+                            document.SetCellValue(row, 6, item.Quantita);
 
-                            document.SetCellStyle(cab, 1, baseTextStyle);
-                            document.SetCellStyle(cab, 2, baseTextStyle);
-                            document.SetCellStyle(cab, 3, baseDateStyle);
-                            document.SetCellStyle(cab, 4, baseTextStyle);
-                            document.SetCellStyle(cab, 5, baseTextStyle);
-                            document.SetCellStyle(cab, 6, baseTextStyle);
+                            document.SetCellStyle(row, 1, baseTextStyle);
+                            document.SetCellStyle(row, 2, baseTextStyle);
+                            document.SetCellStyle(row, 3, baseDateStyle);
+                            document.SetCellStyle(row, 4, baseTextStyle);
+                            document.SetCellStyle(row, 5, baseTextStyle);
+                            document.SetCellStyle(row, 6, baseTextStyle);
 
-                            cab++;
+                            row++;
                         }
 
-                        foreach (string header in Headers)
+                        foreach (string header in headers)
                         {
-                            document.AutoFitColumn(Headers.IndexOf(header) + 1);
+                            document.AutoFitColumn(headers.IndexOf(header) + 1);
                         }
 
                         // The name comes from the first pallet's transaction number and production
                         // date. Later pallets with other dates do not change it.
-                        string fileName = MirevikItems.First().NumeroDTT + "_" + MirevikItems.First().DataProduzione.ToString("dd-MM-yyyy");
+                        string fileName = mirevikItems.First().NumeroDTT + "_" + mirevikItems.First().DataProduzione.ToString("dd-MM-yyyy");
                         fileName = fileName.MakeValidFileName();
 
                         string finalPath = AttachmentPath + @"\" + fileName;
