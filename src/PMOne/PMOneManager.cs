@@ -24,7 +24,7 @@ namespace CyroNor.PMOne
         /// </summary>
         public static async Task<bool> ImportRolls(int mode = 0)
         {
-            List<RollsWind> rolls = null; ;
+            List<RollsWind> rolls = null;
             if (mode == 0)
             {
                 rolls = await Requests.Api.GetRolls();
@@ -42,28 +42,28 @@ namespace CyroNor.PMOne
 
             // Deposit, supplier, transaction type and machine are all taken from the first roll
             // and applied to the whole batch.
-            string deposit = rolls.First().DepositCode;
-            string supplier = rolls.First().SupplierCode;
+            string depositCode = rolls.First().DepositCode;
+            string supplierCode = rolls.First().SupplierCode;
             string inboundTransactionTypeCode = rolls.First().TransactionTypeCode;
-            string machine = rolls.First().MachineCode;
+            string machineCode = rolls.First().MachineCode;
 
             // Rolls are confirmed as read only after every group has been booked; if any check or
             // save fails, nothing is confirmed and the same rolls come back on the next fetch.
-            bool result = await _loadInbounds(inboundTransactionTypeCode,deposit, supplier,machine, rolls, (done) => Console.WriteLine(done));
+            bool result = await _loadInbounds(inboundTransactionTypeCode,depositCode, supplierCode,machineCode, rolls, (done) => Console.WriteLine(done));
             if (result)
             {
                 if (mode == 0)
                 {
-                    foreach (RollsWind wind in rolls)
+                    foreach (RollsWind roll in rolls)
                     {
-                        await Requests.Api.ReadRoll(wind.Barcode);
+                        await Requests.Api.ReadRoll(roll.Barcode);
                     }
                 }
                 if (mode == 1)
                 {
-                    foreach (RollsWind wind in rolls)
+                    foreach (RollsWind roll in rolls)
                     {
-                        await Requests.Api.APIS_ReadRoll(wind.Barcode);
+                        await Requests.Api.APIS_ReadRoll(roll.Barcode);
                     }
                 }
             }
@@ -438,66 +438,66 @@ namespace CyroNor.PMOne
 
 
                 // First throws if no non-deleted pallet carries this SSCC.
-                var origialPallet = dbContext.Pallets.Where(x => x.Sscc == sscc && !x.IsDeleted).First(); 
+                var originalPallet = dbContext.Pallets.Where(x => x.Sscc == sscc && !x.IsDeleted).First(); 
                 // The source pallet is consumed: it is marked downloaded and closed by this row as
                 // its outbound row.
-                origialPallet.HasBeenDownloaded = true;
-                origialPallet.OutboundProductTransactionRow = productTransactionRow;
+                originalPallet.HasBeenDownloaded = true;
+                originalPallet.OutboundProductTransactionRow = productTransactionRow;
                 decimal selectQuantity = (decimal)pallet.Quantity;
 
                 // Both children copy the source's SSCC into Barcode and point back to it through
                 // FatherPalletId.
-                var newPallet = new Pallet()
+                var selectedPallet = new Pallet()
                 {
-                    Sscc = origialPallet.Sscc,
-                    Barcode = origialPallet.Sscc,
-                    ProductId = origialPallet.ProductId,
-                    ProductionOrderRowId = origialPallet.ProductionOrderRowId,
-                    DepositLocationId = origialPallet.DepositLocationId,
-                    FatherPalletId = origialPallet.Id,
+                    Sscc = originalPallet.Sscc,
+                    Barcode = originalPallet.Sscc,
+                    ProductId = originalPallet.ProductId,
+                    ProductionOrderRowId = originalPallet.ProductionOrderRowId,
+                    DepositLocationId = originalPallet.DepositLocationId,
+                    FatherPalletId = originalPallet.Id,
                     Quantity = selectQuantity,
                     HasBeenPrinted = false,
                     HasBeenDownloaded = false,
-                    ExternalReference = origialPallet.ExternalReference,
-                    CertificationId = origialPallet.CertificationId,
+                    ExternalReference = originalPallet.ExternalReference,
+                    CertificationId = originalPallet.CertificationId,
                     InboundProductTransactionRow = productTransactionRow,
                     OutboundProductTransactionRow = null
                 };
-                newPallet.IsDeleted = false;
+                selectedPallet.IsDeleted = false;
 
                 // The original pallet is split in two. The first child carries the selected
                 // quantity and stays available; this one carries the remainder and is marked
                 // downloaded. For example, original 10 and selected 4 give 4 and 6.
-                var newPallet2 = new Pallet()
+                var remainderPallet = new Pallet()
                 {
-                    Sscc = origialPallet.Sscc,
-                    Barcode = origialPallet.Sscc,
-                    ProductId = origialPallet.ProductId,
-                    ProductionOrderRowId = origialPallet.ProductionOrderRowId,
-                    DepositLocationId = origialPallet.DepositLocationId,
-                    FatherPalletId = origialPallet.Id,
-                    Quantity = origialPallet.Quantity - selectQuantity,
+                    Sscc = originalPallet.Sscc,
+                    Barcode = originalPallet.Sscc,
+                    ProductId = originalPallet.ProductId,
+                    ProductionOrderRowId = originalPallet.ProductionOrderRowId,
+                    DepositLocationId = originalPallet.DepositLocationId,
+                    FatherPalletId = originalPallet.Id,
+                    Quantity = originalPallet.Quantity - selectQuantity,
                     HasBeenPrinted = false,
                     HasBeenDownloaded = true,
-                    ExternalReference = origialPallet.ExternalReference,
-                    CertificationId = origialPallet.CertificationId,
+                    ExternalReference = originalPallet.ExternalReference,
+                    CertificationId = originalPallet.CertificationId,
                     InboundProductTransactionRow = productTransactionRow,
                     OutboundProductTransactionRow = productTransactionRow
                 };
-                newPallet2.IsDeleted = false;
+                remainderPallet.IsDeleted = false;
 
 
                 var productTransactionRowPallet = new ProductTransactionRowPallet()
                 {
-                    Pallet = newPallet2,
-                    Quantity = newPallet2.Quantity
+                    Pallet = remainderPallet,
+                    Quantity = remainderPallet.Quantity
                 };
                 productTransactionRowPallet.IsDeleted = false;
 
                 // The children are added to the context explicitly; only the remainder pallet is
                 // attached to the row through a row-pallet link.
-                dbContext.Pallets.Add(newPallet2);
-                dbContext.Pallets.Add(newPallet);
+                dbContext.Pallets.Add(remainderPallet);
+                dbContext.Pallets.Add(selectedPallet);
                 productTransactionRow.ProductTransactionRowPallets.Add(productTransactionRowPallet);
 
             }
