@@ -23,8 +23,7 @@ namespace CyroNor.PRIVERIO
             var options = new RestClientOptions(JalvovikIO.Requests.RoutesManager.Domain);
             if (IsAuthenticated)
             {
-                var authenticator = new OAuth2AuthorizationRequestHeaderAuthenticator(Token, "Bearer");
-                options.Authenticator = authenticator;
+                options.Authenticator = new OAuth2AuthorizationRequestHeaderAuthenticator(Token, "Bearer");
             }
 
             // Dates are written with a literal trailing Z and converted to local time when read,

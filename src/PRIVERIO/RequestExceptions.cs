@@ -26,9 +26,9 @@ namespace CyroNor.PRIVERIO
         /// <summary>
         /// A null list makes AddRange throw ArgumentNullException.
         /// </summary>
-        public PRIVERIOExceptions(List<PRIVERIOException> PRIVERIOExceptions)
+        public PRIVERIOExceptions(List<PRIVERIOException> exceptions)
         {
-            Exceptions.AddRange(PRIVERIOExceptions);
+            Exceptions.AddRange(exceptions);
         }
         public PRIVERIOExceptions(string title, string message)
         {

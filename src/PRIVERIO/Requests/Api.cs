@@ -61,7 +61,7 @@ namespace CyroNor.PRIVERIO.Requests
         /// </summary>
         public static async Task<List<BomObjectModel>> TryGetManyBoms(List<RequestFilter> requestFilters = null)
         {
-            var auth = await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
+            await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
             return await Boms.Helper.GetMany(requestFilters);
         }
 
@@ -85,7 +85,7 @@ namespace CyroNor.PRIVERIO.Requests
 
         public static async Task<List<CarrierObjectModel>> TryGetManyCarriers(List<RequestFilter> requestFilters = null)
         {
-            var auth = await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
+            await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
             return await Carriers.Helper.GetMany(requestFilters);
         }
 
@@ -106,7 +106,7 @@ namespace CyroNor.PRIVERIO.Requests
 
         public static async Task<List<CustomerObjectModel>> TryGetManyCustomers(List<RequestFilter> requestFilters = null)
         {
-            var auth = await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
+            await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
             return await Customers.Helper.GetMany(requestFilters);
         }
         /// <summary>
@@ -131,7 +131,7 @@ namespace CyroNor.PRIVERIO.Requests
         }
         public static async Task<List<OrderObjectModel>> TryGetManyOrders(List<RequestFilter> requestFilters = null)
         {
-            var auth = await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
+            await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
             return await Orders.Helper.GetMany(requestFilters);
         }
 
@@ -179,12 +179,12 @@ namespace CyroNor.PRIVERIO.Requests
         public static async Task<List<ProductTransactionObjectModel>> TryGetManyProductTransactions(
             List<RequestFilter> requestFilters = null)
         {
-            var auth = await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
+            await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
             return await ProductTransactions.Helper.GetMany(requestFilters);
         }
         public static async Task<ProductTransactionObjectModel> TryGetProductTransactions(string id)
         {
-            var auth = await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
+            await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
             return await ProductTransactions.Helper.Get(id);
         }
 
@@ -231,7 +231,7 @@ namespace CyroNor.PRIVERIO.Requests
 
         public static async Task<List<TrayAssemblyCostObjectModel>> TryGetManyTrayAssemblyCosts(List<RequestFilter> requestFilters = null)
         {
-            var auth = await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
+            await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
             return await TrayAssemblyCosts.Helper.GetMany(requestFilters);
         }
 
@@ -255,7 +255,7 @@ namespace CyroNor.PRIVERIO.Requests
                 try
                 {
                     // Login runs on every call, even though the authenticate flag is never read.
-                    var auth = await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
+                    await Authentication.Helper.Authenticate(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
                     result = await api.Invoke();
 
                     // Success clears the message and marks the row read and processed.
@@ -305,7 +305,7 @@ namespace CyroNor.PRIVERIO.Requests
             {
                 try
                 {
-                    var auth = Authentication.Helper.AuthenticateSync(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
+                    Authentication.Helper.AuthenticateSync(PRIVERIOManager.Username, PRIVERIOManager.Password, PRIVERIOManager.CompanyCode);
                     result = api.Invoke();
 
                     cyroNorion.Read = true;

@@ -146,8 +146,7 @@ namespace CyroNor.PRIVERIO.Requests.ProductTransactions
         {
             try
             {
-                var success = await Delete(id);
-                return success;
+                return await Delete(id);
             }
             catch (Exception)
             {

@@ -172,9 +172,9 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
 
             entities.ToList().ForEach(delegate (Bom entity)
             {
-                List<BomRoutingObjectModel> boxectModels = new List<BomRoutingObjectModel>();
-                List<BomScoreTypeObjectModel> verticalScoresobjectModels = new List<BomScoreTypeObjectModel>();
-                List<BomScoreTypeObjectModel> horizontalscoresObjectModels = new List<BomScoreTypeObjectModel>();
+                List<BomRoutingObjectModel> routingObjectModels = new List<BomRoutingObjectModel>();
+                List<BomScoreTypeObjectModel> verticalScoreObjectModels = new List<BomScoreTypeObjectModel>();
+                List<BomScoreTypeObjectModel> horizontalScoreObjectModels = new List<BomScoreTypeObjectModel>();
 
                 // Only live components that carry a routing are exported, ordered by routing
                 // sequence; components holding just a raw-material product are skipped.
@@ -184,31 +184,31 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                                                           .Select(x => x.BomRouting)
                                                           )
                 {
-                    boxectModels.Add(BomRoutingSolmelioIOParser.Encode(bomRouting));
+                    routingObjectModels.Add(BomRoutingSolmelioIOParser.Encode(bomRouting));
                 }
 
                 foreach (BomScoreType verticalScore in entity.BomScoreTypes
                                                              .Where(x => !x.IsDeleted && x.OrientationId == 156)
                                                             )
                 {
-                    verticalScoresobjectModels.Add(BomScoreTypeSolmelioIOParser.Encode(verticalScore));
+                    verticalScoreObjectModels.Add(BomScoreTypeSolmelioIOParser.Encode(verticalScore));
                 }
 
-                foreach (BomScoreType horisontalScore in entity.BomScoreTypes
+                foreach (BomScoreType horizontalScore in entity.BomScoreTypes
                                                                .Where(x => !x.IsDeleted && x.OrientationId == 157)
                                                               )
                 {
-                    horizontalscoresObjectModels.Add(BomScoreTypeSolmelioIOParser.Encode(horisontalScore));
+                    horizontalScoreObjectModels.Add(BomScoreTypeSolmelioIOParser.Encode(horizontalScore));
                 }
 
                 bomsObjectModels.Add(new BomObjectModel
                 {
                     code = entity.Code,
                     type = entity.Type,
-                    routings = boxectModels,
+                    routings = routingObjectModels,
                     boxSizePrintingMode = ComboBoxItemSolmelioIOParser.Encode(entity.BomDetail.BoxSizePrintingModeIdComboBoxItem),
-                    horizontalScores = horizontalscoresObjectModels,
-                    verticalScores = verticalScoresobjectModels,
+                    horizontalScores = horizontalScoreObjectModels,
+                    verticalScores = verticalScoreObjectModels,
                     productStatus = ProductStatusSolmelioIOParser.Encode(entity.Product.ProductStatus),
                     customer = CustomerSolmelioIOParser.Encode(entity.Customer),
                     invoiceCustomer = CustomerSolmelioIOParser.Encode(entity.InvoiceCustomer),
@@ -330,11 +330,11 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                 bomObjectModel.verticalScores.Add(BomScoreTypeSolmelioIOParser.Encode(verticalScore));
             }
 
-            foreach (BomScoreType horisontalScore in entity.BomScoreTypes
+            foreach (BomScoreType horizontalScore in entity.BomScoreTypes
                                                            .Where(x => !x.IsDeleted && x.OrientationId == 157)
                                                           )
             {
-                bomObjectModel.horizontalScores.Add(BomScoreTypeSolmelioIOParser.Encode(horisontalScore));
+                bomObjectModel.horizontalScores.Add(BomScoreTypeSolmelioIOParser.Encode(horizontalScore));
             }
 
             return bomObjectModel;

@@ -62,24 +62,24 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
             // key match falls back to Name.
             if (!string.IsNullOrWhiteSpace(nameResourceKey))
             {
-                var refenceIDx = dbContext
+                var idByResourceKey = dbContext
                     .ComboBoxItems
                     .Where(x => x.NameResourceKey == nameResourceKey && !x.IsDeleted && x.ComboBox.Description == comboBoxDescription)
                     .Select(x => x.Id)
                     .FirstOrDefault();
 
-                if (!MathExtensions.IsNullOrZero(refenceIDx))
-                    return refenceIDx;
+                if (!MathExtensions.IsNullOrZero(idByResourceKey))
+                    return idByResourceKey;
 
             }
 
-            var refenceIDy = dbContext
+            var idByName = dbContext
                 .ComboBoxItems
                 .Where(x => x.Name == receivedComboBoxItem.Name && !x.IsDeleted && x.ComboBox.Description == comboBoxDescription)
                 .Select(x => x.Id)
                 .FirstOrDefault();
 
-            return refenceIDy;
+            return idByName;
         }
 
         /// <summary>

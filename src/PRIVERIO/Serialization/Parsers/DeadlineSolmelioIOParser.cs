@@ -39,24 +39,24 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
         /// Returns the id of a live deadline with the same code, or else creates one and saves it
         /// at once. A null input gives 0.
         /// </summary>
-        public static int GetId(Deadline receivedDeadlinen, ErpDatabaseContainer dbContext)
+        public static int GetId(Deadline receivedDeadline, ErpDatabaseContainer dbContext)
         {
-            if (receivedDeadlinen == null)
+            if (receivedDeadline == null)
                 return 0;
 
-            var defaultId = dbContext.Deadlines.Where(x => x.Code == receivedDeadlinen.Code && !x.IsDeleted).Select(x => x.Id).FirstOrDefault();
+            var id = dbContext.Deadlines.Where(x => x.Code == receivedDeadline.Code && !x.IsDeleted).Select(x => x.Id).FirstOrDefault();
             // An id of zero means no match was found, since FirstOrDefault on an int gives 0.
-            if (!MathExtensions.IsNullOrZero(defaultId))
-                return defaultId;
+            if (!MathExtensions.IsNullOrZero(id))
+                return id;
 
             var entity = new Deadline();
-            entity.Code = receivedDeadlinen.Code;
-            entity.ExternalCode = receivedDeadlinen.ExternalCode;
-            entity.Description = receivedDeadlinen.Description;
+            entity.Code = receivedDeadline.Code;
+            entity.ExternalCode = receivedDeadline.ExternalCode;
+            entity.Description = receivedDeadline.Description;
             // The default flags are copied only when a new record is created and never onto an
             // existing match.
-            entity.IsSupplierDefault = receivedDeadlinen.IsSupplierDefault;
-            entity.IsCustomerDefault = receivedDeadlinen.IsCustomerDefault;
+            entity.IsSupplierDefault = receivedDeadline.IsSupplierDefault;
+            entity.IsCustomerDefault = receivedDeadline.IsCustomerDefault;
             dbContext.Deadlines.Add(entity);
             dbContext.SaveChanges();
             return entity.Id;

@@ -37,25 +37,25 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                 return null;
 
             // NOTE: `Deliveries` from `OrderRowItem` class is always empty, let's get it from database instead
-            using (var datacontext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
+            using (var dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
             {
-                datacontext.Configuration.LazyLoadingEnabled = true;
+                dbContext.Configuration.LazyLoadingEnabled = true;
                 // Deliveries are read here because the row's own list is empty; soft-deleted ones
                 // are excluded.
-                List<Delivery> deliveries = datacontext.Deliveries.Where(x => x.SalesOrderRowId == entity.SalesOrderRowId && !x.IsDeleted).ToList();
-                SalesOrderRow salesOrderRow = datacontext.SalesOrderRows.Where(x => !x.IsDeleted && x.Id == entity.SalesOrderRowId).FirstOrDefault();
+                List<Delivery> deliveries = dbContext.Deliveries.Where(x => x.SalesOrderRowId == entity.SalesOrderRowId && !x.IsDeleted).ToList();
+                SalesOrderRow salesOrderRow = dbContext.SalesOrderRows.Where(x => !x.IsDeleted && x.Id == entity.SalesOrderRowId).FirstOrDefault();
                 List<int> deliveriesIds = deliveries.Select(d => d.Id).ToList();
 
                 // The first ToList ends the database query, so the parser call runs in memory and
                 // is not translated to SQL. A trip counts if any live trip row points at one of
                 // these deliveries; with no deliveries the list is empty.
-                List<TripObjectModel> trips = datacontext.Trips
+                List<TripObjectModel> trips = dbContext.Trips
                     .Where(x => x.TripRows.Any(y => deliveriesIds.Contains(y.DeliveryId) && !y.IsDeleted) && !x.IsDeleted).ToList()
                     .Select(x => TripSolmelioIOParser.Encode(x)).ToList();
 
                 // Only top-level routing statuses, those with no father status, are taken for the
                 // production order row.
-                List<ProductionOrderRowRoutingStatusObjectModel> productionOrderRowRoutingStatus = datacontext.ProductionOrderRowRoutingStatus.Where(
+                List<ProductionOrderRowRoutingStatusObjectModel> productionOrderRowRoutingStatus = dbContext.ProductionOrderRowRoutingStatus.Where(
                     x => x.ProductionOrderRowId == entity.ProductionOrderRowId &&
                     x.FatherProductionOrderRowRoutingStatusId == null &&
                     !x.IsDeleted)
@@ -68,21 +68,21 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                 //!NOTE: By design, a production order row can only have one SalesOrderRow related.
                 // Although, SalesOrderRow programmed to be allow to produce more than once (SalesOrderRow.IsMultipleProduction).
                 if (entity.SalesOrderRowId != null)
-                    productTransactionRows = datacontext.ProductTransactionRows.Where(x => x.Delivery.SalesOrderRowId == entity.SalesOrderRowId && !x.IsDeleted).ToList().
+                    productTransactionRows = dbContext.ProductTransactionRows.Where(x => x.Delivery.SalesOrderRowId == entity.SalesOrderRowId && !x.IsDeleted).ToList().
                        Select(x => PlainProductTransactionRowSolmelioIOParser.Encode(x)).ToList();
 
                 // The sales order row's currency wins; otherwise the live default currency is
                 // used, and if there is none the encoded currency is whatever Encode gives for
                 // null.
                 var defaultCurrency = salesOrderRow != null && salesOrderRow.Currency != null ? salesOrderRow.Currency :
-                    datacontext.Currencies.Where(x => !x.IsDeleted && x.IsDefault).FirstOrDefault();
+                    dbContext.Currencies.Where(x => !x.IsDeleted && x.IsDefault).FirstOrDefault();
 
                 // Related records are looked up by id with deleted ones filtered out; a missing or
                 // deleted bom or customer is passed on as null.
                 return new OrderRowObjectModel()
                 {
-                    bom = BomSolmelioIOParser.Encode(datacontext.Boms.Where(x => x.Id == entity.BomId && !x.IsDeleted).FirstOrDefault()),
-                    customer = CustomerSolmelioIOParser.Encode(datacontext.Customers.Where(x => x.Id == entity.CustomerId && !x.IsDeleted).FirstOrDefault()),
+                    bom = BomSolmelioIOParser.Encode(dbContext.Boms.Where(x => x.Id == entity.BomId && !x.IsDeleted).FirstOrDefault()),
+                    customer = CustomerSolmelioIOParser.Encode(dbContext.Customers.Where(x => x.Id == entity.CustomerId && !x.IsDeleted).FirstOrDefault()),
                     documentNumber = entity.FormattedDocumentNumber,
                     productionOrderRowRoutingStatuses = productionOrderRowRoutingStatus,
                     documentDate = entity.DocumentDate,
@@ -105,7 +105,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                     productionDate = entity.ProductionDate,
                     stockQuantity = entity.CurrentStock ?? 0m,
                     firstProductionLoad = PlainProductTransactionRowSolmelioIOParser.Encode(
-                        datacontext.ProductTransactionRows
+                        dbContext.ProductTransactionRows
                         .Where(x => x.ProductionOrderRowId == entity.ProductionOrderRowId && !x.IsDeleted).FirstOrDefault()),
                     udcNumber = entity.PalletsCount,
 

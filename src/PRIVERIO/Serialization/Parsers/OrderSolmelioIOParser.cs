@@ -356,10 +356,10 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                         // missing destination.
                         if (defaultDestinationId == 0) { defaultDestinationId = null; }
 
-                        int? defaultDeliveryModeCustumerId = dbContext.DeliveryModes.Where(x => x.IsDefault && !x.IsDeleted).Select(x => x.Id).FirstOrDefault();
-                        if (defaultDeliveryModeCustumerId.IsNullOrZero())
+                        int? fallbackDeliveryModeId = dbContext.DeliveryModes.Where(x => x.IsDefault && !x.IsDeleted).Select(x => x.Id).FirstOrDefault();
+                        if (fallbackDeliveryModeId.IsNullOrZero())
                         {
-                            defaultDeliveryModeCustumerId = dbContext.DeliveryModes.Where(x => !x.IsDeleted).Select(x => x.Id).FirstOrDefault();
+                            fallbackDeliveryModeId = dbContext.DeliveryModes.Where(x => !x.IsDeleted).Select(x => x.Id).FirstOrDefault();
                         }
 
                         Delivery deliveryToRegister = new Delivery()
@@ -371,7 +371,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                             ShippingDate = receivedSalesOrderRow.ShippingDate,
                             OriginalDate = receivedSalesOrderRow.ShippingDate,
                             DestinationId = (defaultDestinationId == 0) ? null : defaultDestinationId,
-                            DeliveryModeId = (defaultDeliveryModeId.HasValue) ? defaultDeliveryModeId.GetValueOrDefault() : defaultDeliveryModeCustumerId.Value,
+                            DeliveryModeId = (defaultDeliveryModeId.HasValue) ? defaultDeliveryModeId.GetValueOrDefault() : fallbackDeliveryModeId.Value,
                         };
                         storedSalesOrderRow.Deliveries.Add(deliveryToRegister);
                     }

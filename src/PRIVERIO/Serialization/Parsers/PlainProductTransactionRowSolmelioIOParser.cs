@@ -162,13 +162,13 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                     // on to the encoders as null.
                     var currency = dbContext.Currencies.Where(x => x.Id == entity.CurrencyId && !x.IsDeleted).FirstOrDefault();
 
-                    var costumer = dbContext.Customers.Where(x => x.Id == entity.CustomerId && !x.IsDeleted).FirstOrDefault();
+                    var customer = dbContext.Customers.Where(x => x.Id == entity.CustomerId && !x.IsDeleted).FirstOrDefault();
 
 
 
                     plainProductTransactionRows.Add(new PlainProductTransactionRowObjectModel()
                     {
-                        customer = CustomerSolmelioIOParser.Encode(costumer),
+                        customer = CustomerSolmelioIOParser.Encode(customer),
                         documentNumber = entity.DocumentNumber,
                         documentDate = entity.DocumentDate.Value,
                         invoiceNumber = entity.InvoiceNumber,
