@@ -572,7 +572,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                 foreach (BomComponent receivedBomComponent in receivedBom.BomComponents)
                 {
                     // Every received component must carry a routing; a null routing throws.
-                    int machineIn = MachineSolmelioIOParser.GetId(receivedBomComponent.BomRouting.Machine, dbContext);
+                    int machineId = MachineSolmelioIOParser.GetId(receivedBomComponent.BomRouting.Machine, dbContext);
 
                     //MACHINE
                     string defaultMachineCode = AppSettings.GetValue<string>("TrayAssembly.DefaultMachineCode");
@@ -589,7 +589,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
 
                         if (!MathExtensions.IsNullOrZero(defaultMachineCodeId))
                         {
-                            machineIn = defaultMachineCodeId;
+                            machineId = defaultMachineCodeId;
                         }
                     }
 
@@ -601,7 +601,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
                     {
                         BomRouting = new BomRouting
                         {
-                            MachineId = machineIn,
+                            MachineId = machineId,
                             NumberIn = receivedBomComponent.BomRouting.NumberIn,
                             NumberOut = receivedBomComponent.BomRouting.NumberOut,
                             Sequence = receivedBomComponent.BomRouting.Sequence,
