@@ -24,21 +24,21 @@ namespace CyroNor.Renmevia.Input
             // callers must check for null.
             if (string.IsNullOrEmpty(RenmeviaManager.Sender) || string.IsNullOrEmpty(RenmeviaManager.Password)) return null;
 
-            MailRepository r = new MailRepository(RenmeviaManager.POP, RenmeviaManager.PopPort, RenmeviaManager.Sender, RenmeviaManager.Password, RenmeviaManager.TenantId, RenmeviaManager.ClientId, RenmeviaManager.ClientSecret, RenmeviaManager.Scope, RenmeviaManager.GrantType);
-            List<MimeMessage> mensajes = await r.DownloadMessages(RenmeviaManager.MailSearchQuery, SecureSocketOptions.StartTls);
+            MailRepository mailRepository = new MailRepository(RenmeviaManager.POP, RenmeviaManager.PopPort, RenmeviaManager.Sender, RenmeviaManager.Password, RenmeviaManager.TenantId, RenmeviaManager.ClientId, RenmeviaManager.ClientSecret, RenmeviaManager.Scope, RenmeviaManager.GrantType);
+            List<MimeMessage> mensajes = await mailRepository.DownloadMessages(RenmeviaManager.MailSearchQuery, SecureSocketOptions.StartTls);
 
             // Each run gets its own folder named after the current file time, so attachments with
             // the same name from earlier runs cannot collide. The folder and everything in it are
             // deleted once all messages are processed.
             DirectoryInfo folder = new DirectoryInfo(Path.Combine(Path.GetTempPath(), $"CyroNorRenmevia{DateTime.Now.ToFileTime()}"));
             folder.Create();
-            foreach (MimeMessage m in mensajes)
+            foreach (MimeMessage message in mensajes)
             {
-                foreach (MimeEntity e in m.Attachments)
+                foreach (MimeEntity attachment in message.Attachments)
                 {
                     // When there is no Content-Disposition filename, the Content-Type name is used
                     // instead; an attachment with neither is rejected below as not valid.
-                    string filename = e.ContentDisposition?.FileName ?? e.ContentType.Name ?? string.Empty;
+                    string filename = attachment.ContentDisposition?.FileName ?? attachment.ContentType.Name ?? string.Empty;
                     // Path.GetFileName strips any directory part from the attachment name. The
                     // prefix check below then rejects any name that still resolves outside the
                     // temporary folder, such as a name made only of "..".
@@ -49,32 +49,32 @@ namespace CyroNor.Renmevia.Input
                     if (!pathFichero.StartsWith(folderPrefix, StringComparison.OrdinalIgnoreCase))
                     {
                         errorAction("Renmevia: Nombre de adjunto no válido " + filename, false);
-                        e.Dispose();
+                        attachment.Dispose();
                         continue;
                     }
                     using (FileStream fs = File.Create(pathFichero))
                     {
                         // An attached e-mail is written as its full message, and any other
                         // attachment has its transfer encoding decoded into the file.
-                        if (e is MessagePart)
+                        if (attachment is MessagePart)
                         {
-                            var rfc822 = (MessagePart)e;
+                            var rfc822 = (MessagePart)attachment;
                             rfc822.Message.WriteTo(fs);
                         }
                         else
                         {
-                            var part = (MimePart)e;
+                            var part = (MimePart)attachment;
                             part.Content.DecodeTo(fs);
                         }
                     }
-                    e.Dispose();
+                    attachment.Dispose();
 
                     // Each attachment becomes at most one receipt. A failed attachment is reported
                     // through errorAction and skipped, and the remaining ones are still processed.
-                    ProductTransaction t = CreateInbound(pathFichero, transactionTypeId, errorAction);
-                    if (t != null) transactions.Add(t);
+                    ProductTransaction newTransaction = CreateInbound(pathFichero, transactionTypeId, errorAction);
+                    if (newTransaction != null) transactions.Add(newTransaction);
                 }
-                m.Dispose();
+                message.Dispose();
             }
             folder.Delete(true);
 
@@ -200,7 +200,7 @@ namespace CyroNor.Renmevia.Input
                         }
                         // A non-numeric line number leaves parsedRowNumber at 0, so the lookup
                         // below searches for row 0 and normally reports the line as not found.
-                        if (int.TryParse(numLin, out int pendlineNumber)) parsedRowNumber = pendlineNumber;
+                        if (int.TryParse(numLin, out int lineNumber)) parsedRowNumber = lineNumber;
                         // The purchase order number is NNumPedido joined by a hyphen to the text
                         // before the first dot. With "P100" and "A.3_X" this gives "P100-A",
                         // matched against PurchaseOrder.DocumentNumber.
@@ -271,12 +271,12 @@ namespace CyroNor.Renmevia.Input
                         List<Palets> palets = new List<Palets>(albaran.PieAlbaran.Palets);
                         foreach (Palets pallet in palets)
                         {
-                            PalletMovement m = new PalletMovement();
+                            PalletMovement palletMovement = new PalletMovement();
                             // The transaction is not saved yet, so Id still holds its default
                             // value here.
-                            m.ProductTransactionId = transaction.Id;
-                            m.Quantity = pallet.UnidadesPalet * -1;
-                            m.IsDeleted = false;
+                            palletMovement.ProductTransactionId = transaction.Id;
+                            palletMovement.Quantity = pallet.UnidadesPalet * -1;
+                            palletMovement.IsDeleted = false;
 
                             PalletType type = ctx.PalletTypes.Include("PalletTypeDetails").Where(x => !x.IsDeleted && x.Code == pallet.Cod_Palet && x.IsFromSupplier).FirstOrDefault();
                             if (type == null)
@@ -291,7 +291,7 @@ namespace CyroNor.Renmevia.Input
                             }
                             // The pallet product is the first non-deleted detail by Sequence. If
                             // every detail is deleted, this gives 0.
-                            m.ProductId = type.PalletTypeDetails.Where(x => !x.IsDeleted).OrderBy(x => x.Sequence).Select(x => x.ProductId).FirstOrDefault();
+                            palletMovement.ProductId = type.PalletTypeDetails.Where(x => !x.IsDeleted).OrderBy(x => x.Sequence).Select(x => x.ProductId).FirstOrDefault();
 
                             int supplierTableId = ctx.Tables.Where(x => x.EntityName == "Supplier").Select(x => x.Id).FirstOrDefault();
                             int supplierSubjectId = ctx.Subjects.Where(x => !x.IsDeleted && x.TableId == supplierTableId && x.TableRecordId == supplier.Id).Select(x => x.Id).FirstOrDefault();
@@ -300,13 +300,13 @@ namespace CyroNor.Renmevia.Input
                                 errorAction("Renmevia: " + archivo.Name + " - Sujeto inexistente / no encontrado (Renmevia)", true);
                                 continue;
                             }
-                            m.SubjectId = supplierSubjectId;
+                            palletMovement.SubjectId = supplierSubjectId;
 
-                            PalletMovement m2 = new PalletMovement();
-                            m2.ProductTransactionId = transaction.Id;
-                            m2.ProductId = type.PalletTypeDetails.Where(x => !x.IsDeleted).OrderBy(x => x.Sequence).Select(x => x.ProductId).FirstOrDefault();
-                            m2.Quantity = pallet.UnidadesPalet;
-                            m2.IsDeleted = false;
+                            PalletMovement warehouseMovement = new PalletMovement();
+                            warehouseMovement.ProductTransactionId = transaction.Id;
+                            warehouseMovement.ProductId = type.PalletTypeDetails.Where(x => !x.IsDeleted).OrderBy(x => x.Sequence).Select(x => x.ProductId).FirstOrDefault();
+                            warehouseMovement.Quantity = pallet.UnidadesPalet;
+                            warehouseMovement.IsDeleted = false;
 
                             int depositTableId = ctx.Tables.Where(x => x.EntityName == "Deposit").Select(x => x.Id).FirstOrDefault();
                             int depositSubjectId = ctx.Subjects.Where(x => !x.IsDeleted && x.TableId == depositTableId && x.TableRecordId == transaction.DepositId).Select(x => x.Id).FirstOrDefault();
@@ -315,10 +315,10 @@ namespace CyroNor.Renmevia.Input
                                 errorAction("Renmevia: " + archivo.Name + " - Sujeto inexistente / no encontrado (Almacen)", true);
                                 continue;
                             }
-                            m2.SubjectId = depositSubjectId;
+                            warehouseMovement.SubjectId = depositSubjectId;
                             // Both sides of the pallet are added together, or neither.
-                            transaction.PalletMovements.Add(m);
-                            transaction.PalletMovements.Add(m2);
+                            transaction.PalletMovements.Add(palletMovement);
+                            transaction.PalletMovements.Add(warehouseMovement);
                         }
                     }
                 }

@@ -66,9 +66,9 @@ namespace CyroNor.Renmevia.Output
                     }
 
                     // constructor de ficheros
-                    var plates = new PedidosPlanchas();
+                    var pedidosPlanchas = new PedidosPlanchas();
 
-                    plates.CabeceraPedido = new CabeceraPedido
+                    pedidosPlanchas.CabeceraPedido = new CabeceraPedido
                     {
                         NombreCliente = RenmeviaManager.CompanyName,
                         Planta = "1",
@@ -89,7 +89,7 @@ namespace CyroNor.Renmevia.Output
 
                     // insertamos las filas
 
-                    plates.LineaPedidos = new LineaPedido[purchaseOrder.PurchaseOrderRows.Count(x => !x.IsDeleted)];
+                    pedidosPlanchas.LineaPedidos = new LineaPedido[purchaseOrder.PurchaseOrderRows.Count(x => !x.IsDeleted)];
 
                     // index tracks the array slot separately from the loop, because every
                     // non-deleted row must fill exactly one slot or the method throws.
@@ -198,7 +198,7 @@ namespace CyroNor.Renmevia.Output
 
                             // Only non-deleted vertical scores from the BOM are used, and only
                             // when the sheet detail gave none.
-                            var boms = bom.BomScoreTypes.Where(x => x.OrientationIdComboBoxItem.Name == "Vertical" && !x.IsDeleted);
+                            var verticalScores = bom.BomScoreTypes.Where(x => x.OrientationIdComboBoxItem.Name == "Vertical" && !x.IsDeleted);
 
                             var scoresFromSheet = false;
 
@@ -213,36 +213,36 @@ namespace CyroNor.Renmevia.Output
 
                                     line.TipoPeticion = "A";
 
-                                    var index2 = 1;
+                                    var scoreIndex = 1;
 
                                     foreach (var item in productSheetDetail.ProductSheetDetailScoreTypes.Where(x => !x.IsDeleted).OrderBy(x => x.Sequence))
                                     {
                                         // Scores are written in Sequence order into Hendido01,
                                         // Hendido02 and so on by reflection; more than ten active
                                         // scores would find no property and make the order fail.
-                                        line.GetType().GetProperty("Hendido" + index2.ToString("00")).SetValue(line, item.Value.ToString("#####"));
+                                        line.GetType().GetProperty("Hendido" + scoreIndex.ToString("00")).SetValue(line, item.Value.ToString("#####"));
 
-                                        index2++;
+                                        scoreIndex++;
                                     }
 
                                     scoresFromSheet = true;
                                 }
                             }
 
-                            if (!scoresFromSheet && boms != null && boms.Any())
+                            if (!scoresFromSheet && verticalScores != null && verticalScores.Any())
                             {
-                                if (boms.First().ScoreType.ExternalCode == "P")
+                                if (verticalScores.First().ScoreType.ExternalCode == "P")
                                     thereIsBending = true;
 
                                 line.TipoPeticion = "A";
 
-                                var index2 = 1;
+                                var scoreIndex = 1;
 
-                                foreach (var item in boms.OrderBy(x => x.Sequence))
+                                foreach (var item in verticalScores.OrderBy(x => x.Sequence))
                                 {
-                                    line.GetType().GetProperty("Hendido" + index2.ToString("00")).SetValue(line, item.Value.ToString("#####"));
+                                    line.GetType().GetProperty("Hendido" + scoreIndex.ToString("00")).SetValue(line, item.Value.ToString("#####"));
 
-                                    index2++;
+                                    scoreIndex++;
                                 }
                             }
 
@@ -252,7 +252,7 @@ namespace CyroNor.Renmevia.Output
                             if(thereIsBending)
                                 line.Observacion +=  !string.IsNullOrWhiteSpace(line.Observacion) ? " - Hendidos Planos" : "Hendidos Planos";
 
-                            plates.LineaPedidos[index] = line;
+                            pedidosPlanchas.LineaPedidos[index] = line;
 
                             index++;
                         }
@@ -266,7 +266,7 @@ namespace CyroNor.Renmevia.Output
                     var fileName = _createFileName(purchaseOrder);
 
                     // The empty namespace set keeps xmlns attributes off the root element.
-                    XmlSerializer serializer = new XmlSerializer(plates.GetType(), "");
+                    XmlSerializer serializer = new XmlSerializer(pedidosPlanchas.GetType(), "");
                     
                     XmlWriterSettings settings = new XmlWriterSettings
                     { 
@@ -279,7 +279,7 @@ namespace CyroNor.Renmevia.Output
                     {
                         using (XmlWriter writer = XmlWriter.Create(fs, settings))
                         {
-                            serializer.Serialize(writer, plates, ns);
+                            serializer.Serialize(writer, pedidosPlanchas, ns);
                         }
                     }
 
