@@ -235,7 +235,7 @@ namespace CyroNor.VelbeNor.Out.Processors.OrderStatus
 			bool hasInTransaction = productTransactions.Any(x => x.MovementTreatmentId == AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.MachineMaterialsMovementTreatments:OrderStatus") && !orderStatus.ProductionData.IsReworkInput);
 			bool hasOutTransaction = productTransactions.Any(x => x.MovementTreatmentId == AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.MachineMaterialsMovementTreatments:OrderStatus") && !orderStatus.ProductionData.IsReworkOutput);
 			bool hasConsumptionTransaction = productTransactions.Any(x => x.ProductTransactionRows.Any(y => y.ProductionOrderRowRoutingStatus.Id == productionOrderRowRoutingStatus.Id && y.Quantity < 0));
-			bool hasTosStockTransaction = productTransactions.Any(x => x.MovementTreatmentId == AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.MachineMaterialsMovementTreatments:OrderStatus") && orderStatus.ProductionData.IsFromReworkInput);
+			bool hasToStockTransaction = productTransactions.Any(x => x.MovementTreatmentId == AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.MachineMaterialsMovementTreatments:OrderStatus") && orderStatus.ProductionData.IsFromReworkInput);
 			if (hasInTransaction && hasOutTransaction && hasConsumptionTransaction)
 			{
 				// The routing date is moved to the last recorded time only when no other step of
@@ -245,7 +245,7 @@ namespace CyroNor.VelbeNor.Out.Processors.OrderStatus
 					productionOrderRowRouting.Date = orderStatus.ProductionData.LastRecordedTime.Value;
 				}
 				productionOrderRowRouting.IsEnered = true;
-				if (!hasTosStockTransaction)
+				if (!hasToStockTransaction)
 				{
 					ProductTransaction toStockProductTransaction = await _createOrderStatusTOSTOCKProductTransaction(dbContext, orderStatus, productionOrderRowRoutingStatus, orderStatus.Sequence, productionOrderRowRoutingStatus.Id);
 					if (toStockProductTransaction == null)
@@ -312,11 +312,11 @@ namespace CyroNor.VelbeNor.Out.Processors.OrderStatus
 			bool hasInTransaction = productTransactions.Any(x => x.MovementTreatmentId == AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.MachineMaterialsMovementTreatments:OrderStatus") && !orderStatus.ProductionData.IsReworkInput);
 			bool hasOutTransaction = productTransactions.Any(x => x.MovementTreatmentId == AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.MachineMaterialsMovementTreatments:OrderStatus") && !orderStatus.ProductionData.IsReworkOutput);
 			bool hasConsumptionTransaction = productTransactions.Any(x => x.ProductTransactionRows.Any(y => y.ProductionOrderRowRoutingStatus.Id == productionOrderRowRoutingStatus.Id && y.Quantity < 0));
-			bool hasTosStockTransaction = productTransactions.Any(x => x.MovementTreatmentId == AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.MachineMaterialsMovementTreatments:OrderStatus") && orderStatus.ProductionData.IsFromReworkInput);
+			bool hasToStockTransaction = productTransactions.Any(x => x.MovementTreatmentId == AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.MachineMaterialsMovementTreatments:OrderStatus") && orderStatus.ProductionData.IsFromReworkInput);
 			if (hasInTransaction && hasOutTransaction && hasConsumptionTransaction)
 			{
 				productionOrderRowRouting.IsEnered = true;
-				if (!hasTosStockTransaction)
+				if (!hasToStockTransaction)
 				{
 					ProductTransaction toStockProductTransaction = await _createOrderStatusTOSTOCKProductTransaction(dbContext, orderStatus, productionOrderRowRoutingStatus, orderStatus.Sequence, productionOrderRowRoutingStatus.Id);
 					if (toStockProductTransaction == null)

@@ -147,7 +147,7 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
                     List<int> palletTripRowsIds = await _getToUpdateTripRowPallets(pallet, dbContext);
                     if (palletTripRowsIds.Any())
                     {
-                        await _updatepdateTripRowPallets(palletTripRowsIds, pallet.Quantity, dbContext);
+                        await _updateTripRowPallets(palletTripRowsIds, pallet.Quantity, dbContext);
                     }
                 }
 
@@ -168,7 +168,7 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
 
         }
 
-        private static async Task<bool> _updatepdateTripRowPallets(List<int> tripRowPalletIds, decimal newPalletQuantity, ErpDatabaseContainer dbContext)
+        private static async Task<bool> _updateTripRowPallets(List<int> tripRowPalletIds, decimal newPalletQuantity, ErpDatabaseContainer dbContext)
         {
             (await dbContext.TripRowPallets
                 .Where(x => tripRowPalletIds.Contains(x.Id))
@@ -226,10 +226,10 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
             }
 
             // A configured machine code overrides the machine code from the message.
-            string machinecode = AppSettings.GetValue<string>("Advanced.Serialization.VelbeNor.Interfaces.DrOutput.PalletStatus.SplitInQuarantineMachineCode");
-            if (string.IsNullOrWhiteSpace(machinecode))
-                machinecode = palletStatus.MachineCode;
-            int machineId = await dbContext.Machines.Where(x => x.Code == machinecode && !x.IsDeleted).Select(x => x.Id).FirstOrDefaultAsync();
+            string machineCode = AppSettings.GetValue<string>("Advanced.Serialization.VelbeNor.Interfaces.DrOutput.PalletStatus.SplitInQuarantineMachineCode");
+            if (string.IsNullOrWhiteSpace(machineCode))
+                machineCode = palletStatus.MachineCode;
+            int machineId = await dbContext.Machines.Where(x => x.Code == machineCode && !x.IsDeleted).Select(x => x.Id).FirstOrDefaultAsync();
 
 
             ProductTransaction productTransaction = await TransformationHelpers.GetProductTransaction(
@@ -573,7 +573,7 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
                 // For paper-roll products the incoming count is multiplied by the production order
                 // row quantity, taken as the roll weight: 3 rolls with a row quantity of 1200 give
                 // 3600.
-                decimal paperRollWeight_g = await dbContext.ProductionOrderRows.Where(x => x.Id == productionOrderRowId).Select(x => x.Quantity).FirstAsync(); ;
+                decimal paperRollWeight_g = await dbContext.ProductionOrderRows.Where(x => x.Id == productionOrderRowId).Select(x => x.Quantity).FirstAsync();
                 quantity *= paperRollWeight_g;
             }
 
@@ -670,8 +670,8 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
                 if (isAlreadyUpdated)
                     continue;
 
-                bool isUnderConfiguarion = await dbContext.ProductTransactionRows.Where(x => x.DeliveryId != null && x.DeliveryId == delivery.Id && !x.IsDeleted).AnyAsync();
-                if (isUnderConfiguarion)
+                bool isUnderConfiguration = await dbContext.ProductTransactionRows.Where(x => x.DeliveryId != null && x.DeliveryId == delivery.Id && !x.IsDeleted).AnyAsync();
+                if (isUnderConfiguration)
                     continue;
 
                 delivery.ProductId = productId;
@@ -836,12 +836,12 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
 
             // The quarantine type name joins the group and the code with a dash, such as G-C, so
             // the same code can appear under several groups.
-            string comapreString = palletStatus.QuarantineGroup + "-" + palletStatus.QuarantineCode;
+            string quarantineTypeName = palletStatus.QuarantineGroup + "-" + palletStatus.QuarantineCode;
 
-            int quarantineTypeComboBoxItemId = await dbContext.ComboBoxItems.Where(x => !x.IsDeleted && x.ComboBox.Description == "QuarantineTypes" && x.Name == comapreString).Select(x => x.Id).FirstOrDefaultAsync();
+            int quarantineTypeComboBoxItemId = await dbContext.ComboBoxItems.Where(x => !x.IsDeleted && x.ComboBox.Description == "QuarantineTypes" && x.Name == quarantineTypeName).Select(x => x.Id).FirstOrDefaultAsync();
             if (quarantineTypeComboBoxItemId.IsNullOrZero())
             {
-                quarantineTypeComboBoxItemId = await _createComboboxItem("QuarantineTypes", comapreString, dbContext, palletStatus.QuarantineName);
+                quarantineTypeComboBoxItemId = await _createComboboxItem("QuarantineTypes", quarantineTypeName, dbContext, palletStatus.QuarantineName);
             }
 
             if (!quarantineTypeComboBoxItemId.IsNullOrZero())
@@ -919,9 +919,9 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
 
             foreach (ProductTransactionRow row in multiBomProductTransactionRows)
             {
-                foreach (ProductTransactionRowPallet ptp in row.ProductTransactionRowPallets.Where(x => !x.IsDeleted).ToList())
+                foreach (ProductTransactionRowPallet rowPallet in row.ProductTransactionRowPallets.Where(x => !x.IsDeleted).ToList())
                 {
-                    await _removeFromProductTransactionRow(row, ptp.Pallet, dbContext, false);
+                    await _removeFromProductTransactionRow(row, rowPallet.Pallet, dbContext, false);
                 }
 
                 row.IsDeleted = true;
@@ -1047,8 +1047,7 @@ namespace CyroNor.VelbeNor.Out.Processors.PalletStatus
 
                     availablePallets.Remove(availablePallet);
 
-                    Pallet pallet1 = productTransactionRowPallets.First().Pallet;
-                    toDownloadPallets.Add(pallet1);
+                    toDownloadPallets.Add(productTransactionRowPallets.First().Pallet);
                 }
 
                 foreach (var toDownloadPallet in toDownloadPallets)
