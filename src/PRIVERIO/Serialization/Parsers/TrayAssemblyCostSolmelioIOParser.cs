@@ -109,7 +109,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers
             // is compared as the default it is stored with.
             bool anyEffectiveDate = receivedTrayAssemblyCost.EffectiveDate == DateTime.MinValue;
             DateTime expirationDate = receivedTrayAssemblyCost.ExpirationDate == DateTime.MinValue ? new DateTime(2099, 12, 31) : receivedTrayAssemblyCost.ExpirationDate;
-            var trayAssemblyCost = dbContext.TrayAssemblyCosts.Where(x => x.ProductId == productId && x.SupplierId == supplierId && x.CustomerId == customerId && x.ToolFamilyId == toolFamilyId && (anyEffectiveDate || x.EffectiveDate == receivedTrayAssemblyCost.EffectiveDate) && x.ExpirationDate == expirationDate && !x.IsDeleted).FirstOrDefault(); ;
+            var trayAssemblyCost = dbContext.TrayAssemblyCosts.Where(x => x.ProductId == productId && x.SupplierId == supplierId && x.CustomerId == customerId && x.ToolFamilyId == toolFamilyId && (anyEffectiveDate || x.EffectiveDate == receivedTrayAssemblyCost.EffectiveDate) && x.ExpirationDate == expirationDate && !x.IsDeleted).FirstOrDefault();
 
             if (trayAssemblyCost != null)
             {
