@@ -173,7 +173,7 @@ namespace CyroNor.WELTEZO
         {
             return await Task.Run(new Func<List<String>>(() =>
             {
-                List<String> response = new List<String>();
+                List<String> downloadedFiles = new List<String>();
                 using (SftpClient sftp = new SftpClient(FTPServer, 22, FTPUser, FTPPassword))
                 {
                     sftp.Connect();
@@ -194,18 +194,18 @@ namespace CyroNor.WELTEZO
                             {
                                 continue;
                             }
-                            DirectoryInfo response1 = Directory.CreateDirectory(callOffFolder);
-                            using (Stream fileStream = File.Create(response1.FullName + "\\" + Path.GetFileName(item)))
+                            DirectoryInfo callOffDirectory = Directory.CreateDirectory(callOffFolder);
+                            using (Stream fileStream = File.Create(callOffDirectory.FullName + "\\" + Path.GetFileName(item)))
                             {
                                 sftp.DownloadFile(item, fileStream);
-                                response.Add(response1.FullName + "\\" + Path.GetFileName(item));
+                                downloadedFiles.Add(callOffDirectory.FullName + "\\" + Path.GetFileName(item));
                                 sftp.DeleteFile(item);
                             }
                         }
                     }
                     sftp.Disconnect();
                 }
-                return response;
+                return downloadedFiles;
             }), _currentCancellationToken);
         }
 
@@ -449,12 +449,12 @@ namespace CyroNor.WELTEZO
         /// Opens a client from the "Mongo" connection string on every call and stores the parsed
         /// item together with its raw cell strings and source path.
         /// </summary>
-        public static async Task UploadToMongo(WELTEZOItem item, DataRow originialItem, string filePath)
+        public static async Task UploadToMongo(WELTEZOItem item, DataRow originalItem, string filePath)
         {
             var client = new MongoClient(System.Configuration.ConfigurationManager.ConnectionStrings["Mongo"].ConnectionString);
             var database = client.GetDatabase("Jalvovik_Data");
             var collection = database.GetCollection<MongoWELTEZOItem>("CYRONOR_WELTEZOItems");
-            MongoWELTEZOItem mongoWELTEZOItem = await _createMongoWELTEZOItem(item, originialItem, filePath);
+            MongoWELTEZOItem mongoWELTEZOItem = await _createMongoWELTEZOItem(item, originalItem, filePath);
             if (mongoWELTEZOItem != null)
             {
                 collection.InsertOne(mongoWELTEZOItem);
