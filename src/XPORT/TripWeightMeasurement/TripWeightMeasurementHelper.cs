@@ -141,14 +141,14 @@ namespace CyroNor.XPORT.TripWeightMeasurement
 
                 // Splits on single spaces: "Net 1250" gives "1250". A trailing space gives an
                 // empty last token, which returns 0.
-                var splitLine = lastLine.Split(' ').LastOrDefault();
+                var lastToken = lastLine.Split(' ').LastOrDefault();
 
-                if (string.IsNullOrWhiteSpace(splitLine)) return 0;
+                if (string.IsNullOrWhiteSpace(lastToken)) return 0;
 
                 // Parsed with the current culture, unlike the scale reading.
-                if (decimal.TryParse(splitLine, out var splitLineValue))
+                if (decimal.TryParse(lastToken, out var lastTokenValue))
                 {
-                    return splitLineValue;
+                    return lastTokenValue;
                 }
                 else
                 {
