@@ -46,8 +46,8 @@ namespace CyroNor.ZEBRA.Requests.PrintLabel
 				throw new ZEBRAException(string.Empty, Properties.Resources.ResourceManager.GetString("ZEBRA.ServiceIsNotActive.Text"));
 			}
 
-			var printerIpMapFilePath = $@"{SolmelioAssetsManager.GetClientZEBRATemplatesPath()}\ZebraPrintersMap.xml";
-			if (!File.Exists(printerIpMapFilePath))
+			var printersMapFilePath = $@"{SolmelioAssetsManager.GetClientZEBRATemplatesPath()}\ZebraPrintersMap.xml";
+			if (!File.Exists(printersMapFilePath))
 			{
 				throw new ZEBRAException(string.Empty, Properties.Resources.ResourceManager.GetString("WMSAutoDocs.MissingPrintersMapFile.Text"));
 			}
@@ -93,7 +93,7 @@ namespace CyroNor.ZEBRA.Requests.PrintLabel
 					throw new ZEBRAException(string.Empty, Properties.Resources.ResourceManager.GetString("Default.Messages.SaveError.MissingDeposit.Text"));
 				}
 
-				var depositPrinter = await _getPrinterIp(printerIpMapFilePath, depositCode);
+				var depositPrinter = await _getPrinter(printersMapFilePath, depositCode);
 				if (depositPrinter == null || string.IsNullOrWhiteSpace(depositPrinter.Location))
 				{
 					throw new ZEBRAException(string.Empty, Properties.Resources.ResourceManager.GetString("WMSAutoDocs.MissingPrinter.Text"));
@@ -163,25 +163,25 @@ namespace CyroNor.ZEBRA.Requests.PrintLabel
 		/// printer in file order that answers, otherwise null. Any read or deserialize error also
 		/// gives null.
 		/// </summary>
-		private static async Task<PrinterModel> _getPrinterIp(string filename, string depositCode)
+		private static async Task<PrinterModel> _getPrinter(string filename, string depositCode)
 		{
 			// Create an instance of the XmlSerializer class
 			var serializer = new XmlSerializer(typeof(Printers.PrintersMap));
 			try
 			{
 				// Deserialize the XML data to the printers map
-				Printers.PrintersMap printerList;
+				Printers.PrintersMap printersMap;
 				using (var reader = XmlReader.Create(filename))
 				{
-					printerList = (Printers.PrintersMap)serializer.Deserialize(reader);
+					printersMap = (Printers.PrintersMap)serializer.Deserialize(reader);
 				}
 
 				// Look up the printers of the deposit
-				if (printerList != null)
+				if (printersMap != null)
 				{
 					// Only the first Deposit element with a matching Code is used. Later
 					// duplicates are ignored.
-					var depositPrinters = printerList.Deposits
+					var depositPrinters = printersMap.Deposits
 						.Where(x => x.Code == depositCode)
 						.Select(x => x.Printers)
 						.FirstOrDefault();
@@ -537,7 +537,7 @@ namespace CyroNor.ZEBRA.Requests.PrintLabel
 			var property = element.GetType().GetProperty(placeHolderPath);
 			if (property != null)
 			{
-				value = element.GetType().GetProperty(placeHolderPath).GetValue(element);
+				value = property.GetValue(element);
 				if (!placeHolder.placeHolderOperation.HasValue)
 				{
 					return value?.ToString();
@@ -627,11 +627,11 @@ namespace CyroNor.ZEBRA.Requests.PrintLabel
 				{
 					try
 					{
-						var _value = _getValueProperty(itemToPrint, placeHolder);
+						var value = _getValueProperty(itemToPrint, placeHolder);
 
 						// The same placeholder appearing twice is replaced in full on the first
 						// pass. The second pass then finds nothing left to replace.
-						resultTemplate = resultTemplate.Replace("{" + placeHolder.placeHolder + "}", _value);
+						resultTemplate = resultTemplate.Replace("{" + placeHolder.placeHolder + "}", value);
 					}
 					catch (Exception ex)
 					{
