@@ -41,7 +41,7 @@ namespace CyroNor.JalvovikIO.Requests.CustomerStatisticalGroup {
                 if (e is JalvovikIOExceptions) {
                     // Rewraps an already typed failure from the body build with its own exception
                     // list, so callers see one exception type.
-                    throw new JalvovikIOExceptions((e as JalvovikIOExceptions)!.Exceptions);
+                    throw new JalvovikIOExceptions((e as JalvovikIOExceptions).Exceptions);
                 }
                 throw new JalvovikIOExceptions("Error Building Body", e.Message);
             }
@@ -54,7 +54,7 @@ namespace CyroNor.JalvovikIO.Requests.CustomerStatisticalGroup {
                     RestResponse executeResult = await JalvovikIOClient.Get().ExecuteAsync(restRequest);
                     // Only 200 counts as success; any other status, including 201 or 204, throws.
                     if (executeResult.StatusCode != HttpStatusCode.OK) {
-                        throw new JalvovikIOExceptions(executeResult.StatusCode, "Api Error", $"{executeResult.StatusCode} - {@executeResult.Content} - {@executeResult.StatusDescription}");
+                        throw new JalvovikIOExceptions(executeResult.StatusCode, "Api Error", $"{executeResult.StatusCode} - {executeResult.Content} - {executeResult.StatusDescription}");
                     }
                 }
             }
@@ -77,7 +77,7 @@ namespace CyroNor.JalvovikIO.Requests.CustomerStatisticalGroup {
             RestRequest restRequest = new(RoutesManager.CustomerStatisticalGroup + $"/solmelioId/{id}", Method.Delete);
             var executeResult = await JalvovikIOClient.Get().ExecuteAsync(restRequest);
             if (executeResult.StatusCode != HttpStatusCode.OK) {
-                throw new JalvovikIOExceptions(executeResult.StatusCode, "Api Error", $"{executeResult.StatusCode} - {@executeResult.Content} - {@executeResult.StatusDescription}");
+                throw new JalvovikIOExceptions(executeResult.StatusCode, "Api Error", $"{executeResult.StatusCode} - {executeResult.Content} - {executeResult.StatusDescription}");
             }
             return true;
         }
