@@ -11,9 +11,9 @@ namespace CyroNor.ApiSAP
         /// </summary>
         public static void AddJsonBodyAsHttpHeaders(this RestRequest request, object body)
         {
-            foreach (PropertyInfo p in body.GetType().GetProperties())
+            foreach (PropertyInfo property in body.GetType().GetProperties())
             {
-                request.AddParameter(p.Name, body.GetType().GetProperty(p.Name).GetValue(body), ParameterType.HttpHeader);
+                request.AddParameter(property.Name, property.GetValue(body), ParameterType.HttpHeader);
             }
         }
     }
