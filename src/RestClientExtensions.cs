@@ -65,7 +65,7 @@ namespace CyroNor
                         { TimeStamp = DateTime.Now, Request = requestObj, Response = responseObj });
                 }
             }
-            catch (Exception _){}
+            catch (Exception){}
 
             return Task.CompletedTask;
         }
@@ -84,11 +84,11 @@ namespace CyroNor
             {
                 return Newtonsoft.Json.JsonConvert.SerializeObject(body);
             }
-            catch (FormatException _)
+            catch (FormatException)
             {
                 return body?.ToString();
             }
-            catch (Exception _)
+            catch (Exception)
             {
                 return body?.ToString();
             }
