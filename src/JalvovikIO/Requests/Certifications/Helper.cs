@@ -33,7 +33,7 @@ namespace CyroNor.JalvovikIO.Requests.Certifications
             {
                 return await Create(id);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -96,7 +96,7 @@ namespace CyroNor.JalvovikIO.Requests.Certifications
             {
                 return await CreateMany(id);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -123,7 +123,7 @@ namespace CyroNor.JalvovikIO.Requests.Certifications
             {
                 return await Delete(id);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }

@@ -33,7 +33,7 @@ namespace CyroNor.JalvovikIO.Requests.ClosingCodes
             {
                 return await Create(closingCodeId);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -96,7 +96,7 @@ namespace CyroNor.JalvovikIO.Requests.ClosingCodes
             {
                 return await CreateMany(id);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -123,7 +123,7 @@ namespace CyroNor.JalvovikIO.Requests.ClosingCodes
             {
                 return await Delete(id);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }

@@ -32,7 +32,7 @@ namespace CyroNor.JalvovikIO.Requests.SalesCatalogRows
             {
                 return await Create();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -92,7 +92,7 @@ namespace CyroNor.JalvovikIO.Requests.SalesCatalogRows
             {
                 return await CreateMany();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -120,7 +120,7 @@ namespace CyroNor.JalvovikIO.Requests.SalesCatalogRows
             {
                 return await Delete(id);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }

@@ -41,7 +41,7 @@ namespace CyroNor.JalvovikIO.Requests.SyncStatus
             {
                 return await Start();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }
@@ -79,7 +79,7 @@ namespace CyroNor.JalvovikIO.Requests.SyncStatus
             {
                 return await Stop(id, data);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
