@@ -37,7 +37,7 @@ namespace CyroNor.PRIVERIO.Requests.TrayAssemblyCosts
             {
                 return await Create(objectModel);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 return null;
             }
@@ -71,7 +71,7 @@ namespace CyroNor.PRIVERIO.Requests.TrayAssemblyCosts
             {
                 return await CreateMany(objectModels);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 return null;
             }
@@ -100,7 +100,7 @@ namespace CyroNor.PRIVERIO.Requests.TrayAssemblyCosts
             {
                 return CreateManySync(objectModels);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 return null;
             }

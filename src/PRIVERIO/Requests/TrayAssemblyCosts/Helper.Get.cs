@@ -41,7 +41,7 @@ namespace CyroNor.PRIVERIO.Requests.TrayAssemblyCosts
             {
                 return await GetMany(requestFilters);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 return null;
             }
@@ -75,7 +75,7 @@ namespace CyroNor.PRIVERIO.Requests.TrayAssemblyCosts
             {
                 return await Get(id);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 return null;
             }
