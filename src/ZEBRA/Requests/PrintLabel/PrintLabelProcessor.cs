@@ -211,7 +211,7 @@ namespace CyroNor.ZEBRA.Requests.PrintLabel
 
 				return null;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				return null;
 			}
@@ -601,7 +601,7 @@ namespace CyroNor.ZEBRA.Requests.PrintLabel
 
 				return null;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				return null;
 			}
