@@ -216,8 +216,6 @@ namespace CyroNor.JalvovikIO.Requests.BomProjects
                 if (bomProject == null)
                     bomProject = new BomProject();
 
-                BomProjectVersion bomProjectPrototype = new BomProjectVersion();
-
 
                 await _setBomProjectDTOProperties(dbContext, BomProjectDTO, bomProject);
 
