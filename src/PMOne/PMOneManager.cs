@@ -207,8 +207,8 @@ namespace CyroNor.PMOne
                 // supplier code leaves the document without one.
                 var transactionTypeId = dbContext.TransactionTypes.Where(x => x.Code == transactionTypeCode && !x.IsDeleted).Select(x => x.Id).First();
                 var depositId = dbContext.Deposits.Where(x => x.Code == depositCode && !x.IsDeleted).Select(x => x.Id).First();
-                int? machineId = String.IsNullOrEmpty(machineCode) ? (int?)null : dbContext.Machines.Where(x => x.Code == machineCode && !x.IsDeleted).Select(x => x.Id).First();
-                int? supplierId = String.IsNullOrEmpty(supplierCode) ? (int?)null : dbContext.Suppliers.Where(x => x.Code == supplierCode && !x.IsDeleted).Select(x => x.Id).First();
+                int? machineId = String.IsNullOrEmpty(machineCode) ? null : dbContext.Machines.Where(x => x.Code == machineCode && !x.IsDeleted).Select(x => x.Id).First();
+                int? supplierId = String.IsNullOrEmpty(supplierCode) ? null : dbContext.Suppliers.Where(x => x.Code == supplierCode && !x.IsDeleted).Select(x => x.Id).First();
                 // New documents are created in the state whose id is configured under this
                 // settings key.
                 var productTransactionPrintedStateId = AppSettings.GetValue<int>("Advanced.ComboBoxItemsIds.ProductTransactionStates:Printed");
