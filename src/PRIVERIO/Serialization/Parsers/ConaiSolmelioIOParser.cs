@@ -110,7 +110,7 @@ namespace CyroNor.PRIVERIO.Serialization.Parsers{
 
             int? id = GetId(receivedConaiCodification, dbContext);
             // A 0 id is turned into null so callers see one "no record" value.
-            return id.IsNullOrZero() ? (int?)null : id;
+            return id.IsNullOrZero() ? null : id;
         }
     }
 }
